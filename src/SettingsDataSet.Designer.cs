@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Data;
 using System.Drawing.Imaging;
 using System.Resources;
+using ShotOnDesktop;
 
 public class SettingsDataSet : DataSet
 {
@@ -12,9 +13,9 @@ public class SettingsDataSet : DataSet
 	
 	private string settingsFileField;
 	
-	public ýö CurrentImageTable;
+	public SourceFrameSetCoder CurrentImageTable;
 	
-	public ýö AppSettingsTable;
+	public SourceFrameSetCoder AppSettingsTable;
 	
 	private bool loadedField;
 	
@@ -38,9 +39,9 @@ public class SettingsDataSet : DataSet
                 {
                 }
             }
-            this.CurrentImageTable = new ýö("CurrentImage", "FileName|FrameFileName|Caption", "String|String|String");
+            this.CurrentImageTable = new SourceFrameSetCoder("CurrentImage", "FileName|FrameFileName|Caption", "String|String|String");
             this.Tables.Add(this.CurrentImageTable);
-            this.AppSettingsTable = new ýö("AppSettings", "PosX|PosY|Width|Height|Opacity|Distance|Preferences|UserName|UserCode", "Int32|Int32|Int32|Int32|Byte|Int32|Byte|String|String");
+            this.AppSettingsTable = new SourceFrameSetCoder("AppSettings", "PosX|PosY|Width|Height|Opacity|Distance|Preferences|UserName|UserCode", "Int32|Int32|Int32|Int32|Byte|Int32|Byte|String|String");
             this.Tables.Add(this.AppSettingsTable);
             this.loadedField = false;
             succeeded = true;
@@ -242,14 +243,14 @@ public class SettingsDataSet : DataSet
         this.AppSettingsTable.Rows.Add(row);
     }
 
-    public void SetCurrentImage(ýò value)
+    public void SetCurrentImage(ImageHolder value)
     {
         DataRow row = null;
         this.CurrentImageTable.Clear();
         row = this.CurrentImageTable.NewRow();
-        row["FileName"] = value.ñ();
-        row["FrameFileName"] = value.ö();
-        row["Caption"] = value.ï();
+        row["FileName"] = value.FileName;
+        row["FrameFileName"] = value.WatermarkFilename;
+        row["Caption"] = value.WatWAdjFilename;
         this.CurrentImageTable.Rows.Add(row);
     }
 

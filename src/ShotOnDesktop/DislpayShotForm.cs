@@ -30,11 +30,11 @@ namespace ShotOnDesktop
 		private InterlockedInt32 interlockedBits;
 		private ManualResetEvent mre;
 		private ResourceManager resourceManager;
-		private ShotOnDesktop.AdjustableShot shotImage;
+		private ShotOnDesktop.ImageHolder shotImage;
 		private Bitmap bitmap;
 		private Graphics graphics;
-		private ShotBuilder shotComposer;
-		private DestinySettings shotSettings;
+		private ComposeShotMaster shotComposer;
+		private SettingsDataSet shotSettings;
 		private Rectangle rc64;
 		private Rectangle rc64diagram;
 		private bool needToShow;
@@ -116,6 +116,12 @@ namespace ShotOnDesktop
 				{
 					d1.Dispose();
 				}
+			}
+			// Mono's NotifyIcon does not join the components container, so it is disposed here
+			// too; left to its finalizer, it reaches for a display that is already closed.
+			if (shotNotifyIcon != null)
+			{
+				shotNotifyIcon.Dispose();
 			}
 
 		}
@@ -288,7 +294,7 @@ namespace ShotOnDesktop
 				CreateParams cp = null;
 				cp = base.CreateParams;
 				// The layered style makes Windows take the window's pixels from DrawToBitmap
-				// rather than from paint messages, which is why WndProc drops WM_PAINT.
+				// rather than from paint messages.
 				cp.ExStyle |= 0x00080000; // Set WS_EX_LAYERED on this control's handle.
 				return cp;
 			}
@@ -335,8 +341,9 @@ namespace ShotOnDesktop
 					}
 				}
 
-				// The layered window draws itself, paint messages are skipped
-				if (m.Msg == (int) WindowsMessage.WM_PAINT || m.Msg == 0x14)
+				// The layered window draws itself, background erasing is skipped. WM_PAINT goes on
+				// to the base, which validates it; Mono repeats a paint that is not validated.
+				if (m.Msg == 0x14)
 				{
 					return;
 				}
@@ -367,12 +374,12 @@ namespace ShotOnDesktop
 
 			// The first two bits of the saved form behaviours are topmost and hidden from taskbar,
 			// written in OnFormClosing.
-			shotSettings = new DestinySettings("ShotOnDesktopConfig");
-			if (shotSettings.IsLoaded())
+			shotSettings = new SettingsDataSet("ShotOnDesktopConfig");
+			if (shotSettings.Load())
 			{
 				// alphaLevel is the user's chosen ceiling. desiredAlphaLevel is the level
 				// currently drawn, and the timers move it between 0 and alphaLevel.
-				alphaLevel = shotSettings.GetAlpha();
+				alphaLevel = shotSettings.GetOpacity();
 				desiredAlphaLevel = (byte) alphaLevel;
 				AlphaAccelerator.SetLevel((byte) alphaLevel);
 			}
@@ -389,33 +396,33 @@ namespace ShotOnDesktop
 			// Load initial shape
 			resourceManager = new ResourceManager("ShotOnDesktop.ShotOnDesktop", Assembly.GetExecutingAssembly());
 			Bitmap optBitmap = null;
-			if (shotSettings.PersistentShotEnabled() == true)
+			if (shotSettings.IsLoaded() == true)
 			{
 				this.DesktopLocation = shotSettings.GetLocation();
 				this.Size = shotSettings.GetSize();
-				this.shotImage = new ShotOnDesktop.AdjustableShot(shotSettings.GetShotImageType(),
-					shotSettings.GetShapePx(),
-					shotSettings.GetImagePx());
+				this.shotImage = new ShotOnDesktop.ImageHolder(shotSettings.GetFileName(),
+					shotSettings.GetFrameFileName(),
+					shotSettings.GetCaption());
 
 				bitmap = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
 				Size sz = bitmap.Size;
 				Point pt = new Point(0, 0);
 				Rectangle rc = new Rectangle(pt, sz);
-				// A saved shot that no longer fits the saved size falls back to the built-in
+				// A saved shot that can no longer be drawn falls back to the built-in
 				// FirstImage.
-				if (!shotImage.IsCanFit(rc))
+				if (!shotImage.Draw(rc))
 				{
 					// Failed to restore from saved settings
 					optBitmap = (Bitmap) resourceManager.GetObject("FirstImage");
-					shotImage = new ShotOnDesktop.AdjustableShot(optBitmap);
+					shotImage = new ShotOnDesktop.ImageHolder(optBitmap);
 				}
 					
 			}
 			else
 			{
 				optBitmap = (Bitmap) resourceManager.GetObject("FirstImage");
-				shotImage = new ShotOnDesktop.AdjustableShot(optBitmap);
+				shotImage = new ShotOnDesktop.ImageHolder(optBitmap);
 				bitmap = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			}
 
@@ -427,10 +434,10 @@ namespace ShotOnDesktop
 			Size size = bitmap.Size;
 			Point point = new Point(0, 0);
 			Rectangle rectangle = new Rectangle(point, size);
-			if (shotImage.IsCanFit(rectangle))
+			if (shotImage.Draw(rectangle))
 			{
-				Rectangle offScreenRect = shotImage.GetOffScreenBmpRect();
-				this.graphics.DrawImageUnscaled(shotImage.GetImage(), offScreenRect);
+				Rectangle offScreenRect = shotImage.AdjustedArea;
+				this.graphics.DrawImageUnscaled(shotImage.ResizedImage, offScreenRect);
 				DrawToBitmap( bitmap, (byte) desiredAlphaLevel );
 			}
 
@@ -530,7 +537,7 @@ namespace ShotOnDesktop
 					TickStyle = TickStyle.Both,
 					Minimum = 0,
 					Maximum = screen.WorkingArea.Height,
-					Value = Math.Min(shotSettings.GetVanishDistance(), screen.WorkingArea.Height),
+					Value = Math.Min(shotSettings.GetDistance(), screen.WorkingArea.Height),
 					Location = new Point(70, 21),
 					Size = new System.Drawing.Size(250, 45),
 					SmallChange = 10, 
@@ -553,7 +560,7 @@ namespace ShotOnDesktop
 
 
 			InterlockedInt32 settings = new InterlockedInt32();
-			settings.BitsValue = shotSettings.GetFormBehaviors();
+			settings.BitsValue = shotSettings.GetPreferences();
 			topmostMenuItem.Checked = settings.IsBitOn(0);
 			autoStartMenuItem.Checked  = IsAppInAutoStart();
 		}
@@ -639,7 +646,7 @@ namespace ShotOnDesktop
 			{
 				// The vanish area is the shot rectangle grown by the distance on every side. For
 				// example, 100x100 with distance 50 becomes 200x200 around the same centre.
-				Rectangle rect = shotImage.GetOffScreenBmpRect();
+				Rectangle rect = shotImage.AdjustedArea;
 				panel = (Panel) distanceCtlHost.Control;
 				trackbar = (TrackBar) panel.Controls[1];
 				rect.Inflate(trackbar.Value, trackbar.Value);
@@ -818,12 +825,12 @@ namespace ShotOnDesktop
 			long lvl = Interlocked.Read(ref alphaLevel);
 			// The distance is read from the slider, so the value saved is whatever the menu last
 			// showed.
-			shotSettings.PersistShot(this, (byte) lvl, distanceTrackBar.Value, settings.BitsValue);
+			shotSettings.SetAppSettings(this, (byte) lvl, distanceTrackBar.Value, (byte) settings.BitsValue);
 
-			shotSettings.SaveShot(this.shotImage);
+			shotSettings.SetCurrentImage(this.shotImage);
 
 			// Commit comes last, after both the form state and the image have been staged.
-			shotSettings.Commit();
+			shotSettings.Save();
 		}
 
 		private void OnExitMenuClick(object sender, EventArgs e)
@@ -845,23 +852,23 @@ namespace ShotOnDesktop
 			{
 				Rectangle rc = this.contextMenuStrip.Bounds;
 				Point location = rc.Location;
-				shotComposer = new ShotBuilder(this.shotImage, location);
+				shotComposer = new ComposeShotMaster(this.shotImage, location);
 				
 				DialogResult result = shotComposer.ShowDialog();
 				if (result == DialogResult.OK)
 				{
 					// Take over new shot
-					shotImage.SetImage(shotComposer.GetResultImage());
+					shotImage.Copy(shotComposer.ShotMasterData);
 					
 					Size size = bitmap.Size;
 					Point point = new Point(0, 0);
 					Rectangle rect = new Rectangle(point, size);
-					if (shotImage.CanShowImage(rect))
+					if (shotImage.Redraw(rect))
 					{
 						Color clr = Color.FromArgb(0x00000000);
 						this.graphics.Clear(clr);
-						Rectangle offScreenRect = shotImage.GetOffScreenBmpRect();
-						this.graphics.DrawImageUnscaled(shotImage.GetImage(), offScreenRect);
+						Rectangle offScreenRect = shotImage.AdjustedArea;
+						this.graphics.DrawImageUnscaled(shotImage.ResizedImage, offScreenRect);
 						DrawToBitmap(bitmap, (byte) desiredAlphaLevel);
 					}
 				}
@@ -960,10 +967,10 @@ namespace ShotOnDesktop
 			Size bitmapsz = bitmap.Size;
 			Point bmppoint = new Point(0, 0);
 			Rectangle bitmaprect = new Rectangle(bmppoint, bitmapsz);
-			if (shotImage.CanShowImage(bitmaprect))
+			if (shotImage.Redraw(bitmaprect))
 			{
-				Rectangle offscreenrect = shotImage.GetOffScreenBmpRect();
-				this.graphics.DrawImageUnscaled(shotImage.GetImage(), offscreenrect);
+				Rectangle offscreenrect = shotImage.AdjustedArea;
+				this.graphics.DrawImageUnscaled(shotImage.ResizedImage, offscreenrect);
 				DrawToBitmap(bitmap, (byte) desiredAlphaLevel );
 			}
 			panel.Invalidate();

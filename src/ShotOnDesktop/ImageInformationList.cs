@@ -16,6 +16,11 @@ namespace ShotOnDesktop
 		}
 
 		/// <summary>
+		/// The frameset's name, as the setup dialog lists it.
+		/// </summary>
+		public String Name { get; set; }
+
+		/// <summary>
 		/// Each entry gets ë() and then Dispose().
 		/// </summary>
 		private void Delete()
@@ -30,8 +35,8 @@ namespace ShotOnDesktop
 		}
 
 		/// <summary>
-		/// Only the name part of each file is kept and joined to path with a backslash, so dir with
-		/// x\a.jpg gives dir\a.jpg. Entries that fail either status check are skipped silently.
+		/// Only the name part of each file is kept and joined to path by Path.Combine, so dir with
+		/// x/a.jpg gives dir/a.jpg. Entries that fail either status check are skipped silently.
 		/// </summary>
 		public void AddImages(string path,string[] files)
 		{
@@ -42,7 +47,7 @@ namespace ShotOnDesktop
 			foreach(string file in files)
 			{
 				//Store temp name
-                filepath = path + "\\" + Path.GetFileName(file);
+                filepath = Path.Combine(path, Path.GetFileName(file));
 
 				//Create a new item to add
                 pDoc = new ImageInformation(filepath);

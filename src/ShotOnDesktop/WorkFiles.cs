@@ -26,7 +26,7 @@ namespace ShotOnDesktop
 	{
 		#region Instance attributes
 
-		private ShotMasterPage.FrameSetData _baseFrames;
+		private ImageHolder _baseFrames;
 
 		private Int32 _step;
 
@@ -62,7 +62,7 @@ namespace ShotOnDesktop
 		/// runs.
 		/// </summary>
 		public ComposeShotMaster(
-			ShotMasterPage.FrameSetData data,
+			ImageHolder data,
 			Point location)
 		{
 			bool success = false;
@@ -71,16 +71,16 @@ namespace ShotOnDesktop
 				InitializeComponent();
 				ShotSetups.FormUtilities.DoubleBufferDrawing(previewPanel);
 				ShotSetups.FormUtilities.DoubleBufferDrawing(framesListView);
-				this._baseFrames = new ShotMasterPage.FrameSetData();
+				this._baseFrames = new ImageHolder();
 				this._baseFrames.Copy(data);
 				// Frame visibility and the preview layout are measured against the preview panel's
 				// client area.
-				this._baseFrames.PreviewRegion = previewPanel.ClientRectangle;
+				this._baseFrames.Redraw(previewPanel.ClientRectangle);
 				// Clear frame is offered only when a frame is partly in use: above Empty and not
 				// Full.
 				this.clearFrameBtn.Enabled =
-					( this._baseFrames.Frame.UsageType > ShotMasterPage.FrameUsageType.Empty )
-						&& ( this._baseFrames.Frame.UsageType != ShotMasterPage.FrameUsageType.Full );
+					( this._baseFrames.WatermarkProperties.ý() > default(ýç) )
+						&& ( this._baseFrames.WatermarkProperties.ý() != ýç.ã );
 				this._step = 0;
 				Point windowLocation = location;
 				// Shifting by the form's own size puts its bottom-right corner at the given point.
@@ -436,13 +436,13 @@ namespace ShotOnDesktop
 			Rectangle panelBounds = previewPanel.ClientRectangle;
 			Rectangle shotBounds;
 
-			if( !( this._baseFrames.AreFramesVisible(panelBounds) ) ) {
+			if( !( this._baseFrames.Draw(panelBounds) ) ) {
 				return;
 			}
 
-			shotBounds = this._baseFrames.PreviewSourceRegion;
+			shotBounds = this._baseFrames.AdjustedArea;
 			paintEvent.Graphics.DrawImageUnscaled(
-				this._baseFrames.PreviewImage,
+				this._baseFrames.ResizedImage,
 				shotBounds);
 		}
 
@@ -457,27 +457,27 @@ namespace ShotOnDesktop
 		/// </summary>
 		private void ImageDialogFileOk(Object sender, CancelEventArgs e)
 		{
-			bool hadImage = this._baseFrames.HasImage;
+			bool hadImage = this._baseFrames.IsOrentationLandscape;
 
-			if( !( this._baseFrames.LoadImage(imageDialog.FileName) )
-			    || !( this._baseFrames.InitializeFrames() ) ) {
+			if( !( this._baseFrames.Load(imageDialog.FileName) )
+			    || !( this._baseFrames.ImageLoaded() ) ) {
 				MessageBox.Show("Could not open image");
 				this.currentImagePathLabel.Text = "None";
 			} else {
-				this.currentImagePathLabel.Text = this._baseFrames.CurrentImagePath;
-				// The frameset is re-chosen only when the image went from absent to present or
+				this.currentImagePathLabel.Text = this._baseFrames.FileName;
+				// The frameset is re-chosen only when the image went from landscape to portrait or
 				// back. The current frame is then looked up again by its id in the new set.
-				if( hadImage != this._baseFrames.HasImage ) {
-					if( this._FramemasterFramesets.SelectBestFrameset(this._baseFrames.HasImage) ) {
-						FrameDescription desc =
-							this._baseFrames.Frame.Description;
-						this._baseFrames.Frame.Description = this._FramemasterFramesets.CurrentFrameset.FromId(desc.Id);
+				if( hadImage != this._baseFrames.IsOrentationLandscape ) {
+					if( this._FramemasterFramesets.SelectBestFrameset(this._baseFrames.IsOrentationLandscape) ) {
+						ýè desc =
+							this._baseFrames.WatermarkProperties.î();
+						this._baseFrames.WatermarkProperties.ì(this._FramemasterFramesets.CurrentFrameset[desc.ì]);
 					}
 
 					// An Empty or Full frame has no set of its own, so the first frameset is
 					// shown.
-					if( ( this._baseFrames.Frame.UsageType == ShotMasterPage.FrameUsageType.Empty )
-					    || ( this._baseFrames.Frame.UsageType == ShotMasterPage.FrameUsageType.Full ) ) {
+					if( ( this._baseFrames.WatermarkProperties.ý() == default(ýç) )
+					    || ( this._baseFrames.WatermarkProperties.ý() == ýç.ã ) ) {
 						this.framesetsComboBox.SelectedIndex = 0;
 					}
 				}
@@ -548,11 +548,11 @@ namespace ShotOnDesktop
 		/// </summary>
 		private void ClearFrameBtnClick(Object sender, EventArgs e)
 		{
-			this._baseFrames.FrameId = String.Empty;
+			this._baseFrames.WatermarkFilename = String.Empty;
 			this.framesListView.SelectedIndices.Clear();
 			this.clearFrameBtn.Enabled =
-				( this._baseFrames.Frame.UsageType > ShotMasterPage.FrameUsageType.Empty )
-					&& ( this._baseFrames.Frame.UsageType != ShotMasterPage.FrameUsageType.Full );
+				( this._baseFrames.WatermarkProperties.ý() > default(ýç) )
+					&& ( this._baseFrames.WatermarkProperties.ý() != ýç.ã );
 			this.previewPanel.Refresh();
 		}
 
@@ -572,9 +572,9 @@ namespace ShotOnDesktop
 				this.framesListView.EnsureVisible(this.framesListView.SelectedIndices[0]);
 			} else {
 				try {
-					FrameDescription desc = this._baseFrames.Frame.Description;
+					ýè desc = this._baseFrames.WatermarkProperties.î();
 					Int32 targetIndex =
-						this._FramemasterFramesets.CurrentFrameset.IndexOf(desc.Id);
+						this._FramemasterFramesets.CurrentFrameset.GetIndexFromName(desc.ì);
 					this.framesListView.EnsureVisible(targetIndex);
 				} catch( Exception ) {
 				}
@@ -583,25 +583,26 @@ namespace ShotOnDesktop
 
 		private void FramesListViewRetrieveVirtualItem(Object sender, RetrieveVirtualItemEventArgs retrieveEvent)
 		{
-			retrieveEvent.Item = this._FramemasterFramesets.CurrentFrameset.GetItemAt(retrieveEvent.ItemIndex);
+			retrieveEvent.Item = this._FramemasterFramesets.CurrentFrameset.GetImageListView(retrieveEvent.ItemIndex);
 		}
 
 		private void FramesListViewSelectedIndexChanged(Object sender, EventArgs e)
 		{
-			Frame selectedFrame = null;
+			ImageInformation selectedFrame = null;
 
 			if( this.framesListView.SelectedIndices.Count == 0 ) {
 				return;
 			}
 
-			selectedFrame = this._FramemasterFramesets.CurrentFrameset.GetFrameAt(this.framesListView.SelectedIndices[0]);
+			selectedFrame = this._FramemasterFramesets.CurrentFrameset[this.framesListView.SelectedIndices[0]];
 			if( selectedFrame == null ) {
 				return;
 			}
 
 			// Repainting only on a real change avoids redraws when the same item is reselected.
-			if( this._baseFrames.FrameId != selectedFrame.Id ) {
-				this._baseFrames.FrameId = selectedFrame.Id;
+			if( this._baseFrames.WatermarkFilename != selectedFrame.ò() ) {
+				this._baseFrames.WatermarkFilename = selectedFrame.ò();
+				this.clearFrameBtn.Enabled = true;
 				this.previewPanel.Refresh();
 			}
 		}
@@ -613,7 +614,7 @@ namespace ShotOnDesktop
 		private void FramesetsComboBoxSelectedIndexChanged(Object sender, EventArgs e)
 		{
 			this.FillListViewFrameSet(0);
-			this._FramemasterFramesets.Select(this.framesetsComboBox.Text, this._baseFrames.HasImage);
+			this._FramemasterFramesets.Select(this.framesetsComboBox.Text, this._baseFrames.IsOrentationLandscape);
 		}
 
 		/// <summary>
@@ -623,8 +624,8 @@ namespace ShotOnDesktop
 		private void FramesListViewDrawItem(Object sender, DrawListViewItemEventArgs listEvent)
 		{
 			if( this.framesListView.SelectedIndices.Count == 0 ) {
-				FrameDescription frameDesc = this._baseFrames.Frame.Description;
-				if( listEvent.Item.SubItems[1].Text.ToLowerInvariant() == frameDesc.Id.ToLowerInvariant() ) {
+				ýè frameDesc = this._baseFrames.WatermarkProperties.î();
+				if( listEvent.Item.SubItems[1].Text.ToLowerInvariant() == frameDesc.ì.ToLowerInvariant() ) {
 					listEvent.Item.Selected = true;
 				}
 			}
@@ -659,9 +660,9 @@ namespace ShotOnDesktop
 				return;
 			}
 			this.framesetsComboBox.Items.AddRange(this._FramemasterFramesets.Names);
-			if( this._baseFrames.Frame.UsageType == ShotMasterPage.FrameUsageType.Empty ) {
+			if( this._baseFrames.WatermarkProperties.ý() == default(ýç) ) {
 				this.framesetsComboBox.SelectedIndex = 0;
-			} else if( this._FramemasterFramesets.SelectFramesetOf(this._baseFrames.FrameId, this._baseFrames.HasImage) ) {
+			} else if( this._FramemasterFramesets.SelectFramesetOf(this._baseFrames.WatermarkFilename, this._baseFrames.IsOrentationLandscape) ) {
 				this.framesetsComboBox.Text = this._FramemasterFramesets.CurrentFrameset.Name;
 			}
 		}
@@ -687,7 +688,7 @@ namespace ShotOnDesktop
 
 		private void CaptionTextBoxTextChanged(Object sender, EventArgs e)
 		{
-			this._baseFrames.Caption = this.captionTextBox.Text;
+			this._baseFrames.WatWAdjFilename = this.captionTextBox.Text;
 			this.previewPanel.Refresh();
 		}
 
@@ -695,7 +696,7 @@ namespace ShotOnDesktop
 
 		#region ShotMasterData accessors
 
-		public ShotMasterPage.FrameSetData ShotMasterData
+		public ImageHolder ShotMasterData
 		{
 			get {
 				return this._baseFrames;
@@ -723,8 +724,8 @@ namespace ShotOnDesktop
 					resources.GetString("ImageDialogFilterAllFiles"));
 			this.imageDialog.FilterIndex = StockFileFilter.MultipleIndex;
 
-			if( this._baseFrames.CurrentImagePath.Length > 0 ) {
-				noImageFile = this._baseFrames.CurrentImagePath;
+			if( this._baseFrames.FileName.Length > 0 ) {
+				noImageFile = this._baseFrames.FileName;
 			}
 			this.currentImagePathLabel.Text = noImageFile;
 
@@ -742,7 +743,7 @@ namespace ShotOnDesktop
 
 			// The handler is attached after the text is filled in, so loading the stored caption
 			// does not write it back or repaint.
-			this.captionTextBox.Text = this._baseFrames.Caption;
+			this.captionTextBox.Text = this._baseFrames.WatWAdjFilename;
 			this.captionTextBox.TextChanged += new EventHandler(this.CaptionTextBoxTextChanged);
 
 		}
