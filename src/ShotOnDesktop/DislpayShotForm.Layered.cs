@@ -75,13 +75,15 @@ namespace ShotOnDesktop
 	}
 
 	/// <summary>
-	/// The look of the menu's slider panels.
+	/// The look of the menu's slider panels: the menu's colour, and the dialog font, whose line fits
+	/// the panels' 17 px labels.
 	/// </summary>
 	public static class MenuPanelStyler
 	{
 		public static void Apply(Panel panel)
 		{
 			panel.BackColor = SystemColors.Menu;
+			panel.Font = SystemFonts.DefaultFont;
 		}
 	}
 }
