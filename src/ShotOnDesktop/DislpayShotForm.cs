@@ -711,7 +711,7 @@ namespace ShotOnDesktop
 		{
 			long mlv;
 
-			Thread.CurrentThread.Name = "ProcessAlphaUp Thread";
+			if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "ProcessAlphaUp Thread";
 
 			// mre lets only one of the two fade callbacks change desiredAlphaLevel at a time. A
 			// tick that cannot get it within twice the delay is skipped.
@@ -726,7 +726,7 @@ namespace ShotOnDesktop
 			{
 				// The timer stops only on the tick after the target is reached. That tick still
 				// calls ChangeOpacity with the unchanged level.
-				timerAlphaUp.Change(-1, 0);
+				try { timerAlphaUp.Change(-1, 0); } catch (ObjectDisposedException) {}
 			}
 			else if (((byte)mlv - desiredAlphaLevel) < AlphaAccelerator.GetStep() || desiredAlphaLevel > (byte)mlv)
 			{
@@ -744,7 +744,7 @@ namespace ShotOnDesktop
 
 		private void AlphaDownProc(Object obj)
 		{
-			Thread.CurrentThread.Name = "ProcessAlphaDown Thread";
+			if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "ProcessAlphaDown Thread";
 
 			if (mre.WaitOne(AlphaAccelerator.GetDelay() * 2) == false)
 			{
@@ -754,7 +754,7 @@ namespace ShotOnDesktop
 
 			if (desiredAlphaLevel == 0)
 			{
-				timerAlphaDown.Change(-1, 0);
+				try { timerAlphaDown.Change(-1, 0); } catch (ObjectDisposedException) {}
 			}
 			else if (desiredAlphaLevel < AlphaAccelerator.GetStep())
 			{
@@ -810,7 +810,7 @@ namespace ShotOnDesktop
 			timerAlphaUp.Change(-1, 0);
 			timerAlphaDown.Change(-1, 0);
 			// The timers are stopped before they are disposed, so no further fade ticks are
-			// queued.
+			// queued; a tick already queued still runs, and leaves the disposed timer alone.
 			if (timerAlphaUp != null) timerAlphaUp.Dispose();
 			if (timerAlphaDown != null) timerAlphaDown.Dispose();
 

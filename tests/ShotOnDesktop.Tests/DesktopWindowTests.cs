@@ -107,6 +107,26 @@ namespace ShotOnDesktop.Tests
 		}
 
 		[Fact]
+		public void TheFadeCallbacksRunOneAfterAnotherOnOneThread()
+		{
+			DislpayShotForm form = Ui.Start();
+			Ui.Tick(() => {
+				Ui.Call(form, "AlphaUpProc", form);
+				Ui.Call(form, "AlphaDownProc", form);
+				Ui.Call(form, "AlphaUpProc", form);
+			});
+			Ui.Exit(form);
+		}
+
+		[Fact]
+		public void AFadeTickQueuedBeforeExitRunsAfterIt()
+		{
+			DislpayShotForm form = Ui.Start();
+			Ui.Exit(form);
+			Ui.Tick(() => Ui.Call(form, "AlphaUpProc", form));
+		}
+
+		[Fact]
 		public void TheSlidersResizeAboutTheCentreAndSetTheOpacityCeiling()
 		{
 			DislpayShotForm form = Ui.Start();

@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,6 +38,14 @@ namespace ShotOnDesktop.Tests
 				Thread.Sleep(10);
 			}
 			return done();
+		}
+
+		/// <summary>Runs the action on a thread-pool thread, as a fade timer's tick runs, and pumps until it ends.</summary>
+		public static void Tick(Action action)
+		{
+			Task tick = Task.Run(action);
+			Assert.True(Pump(() => tick.IsCompleted));
+			Assert.Null(tick.Exception);
 		}
 
 		public static string SettingsFile
@@ -103,8 +112,6 @@ namespace ShotOnDesktop.Tests
 
 		public static void Exit(DislpayShotForm form)
 		{
-			// A fade under way ends first: its timer's last tick must not find the timer disposed.
-			Pump(() => false, 400);
 			Get<ToolStripMenuItem>(form, "exitMenuItem").PerformClick();
 			Assert.True(Pump(() => form.IsDisposed));
 		}
