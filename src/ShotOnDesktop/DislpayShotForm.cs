@@ -117,11 +117,24 @@ namespace ShotOnDesktop
 					d1.Dispose();
 				}
 			}
-			// Mono's NotifyIcon does not join the components container, so it is disposed here
-			// too; left to its finalizer, it reaches for a display that is already closed.
+			// Mono's NotifyIcon does not join the components container, and the slider hosts sit in
+			// drop-downs of their own, so they are disposed here too; left to their finalizers, they
+			// reach for a display that is already closed.
 			if (shotNotifyIcon != null)
 			{
 				shotNotifyIcon.Dispose();
+			}
+			if (resizeCtlHost != null)
+			{
+				resizeCtlHost.Dispose();
+			}
+			if (opacityCtlHost != null)
+			{
+				opacityCtlHost.Dispose();
+			}
+			if (distanceCtlHost != null)
+			{
+				distanceCtlHost.Dispose();
 			}
 
 		}
