@@ -28,7 +28,7 @@ namespace ShotOnDesktop
 		private TimerCallback timerCallbackAlphaDown;
 		private byte desiredAlphaLevel = 255;
 		private InterlockedInt32 interlockedBits;
-		private ManualResetEvent mre;
+		private AutoResetEvent mre;
 		private ResourceManager resourceManager;
 		private ShotOnDesktop.ImageHolder shotImage;
 		private Bitmap bitmap;
@@ -70,7 +70,7 @@ namespace ShotOnDesktop
 				desiredAlphaLevel = 255;
 				alphaLevel = 255;
 
-				mre = new ManualResetEvent(true);
+				mre = new AutoResetEvent(true);
 
 				Rectangle rect = new Rectangle(3, 3, 64, 64);
 				rc64 = rect;
@@ -726,8 +726,8 @@ namespace ShotOnDesktop
 
 			if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "ProcessAlphaUp Thread";
 
-			// mre lets only one of the two fade callbacks change desiredAlphaLevel at a time. A
-			// tick that cannot get it within twice the delay is skipped.
+			// mre resets itself as a tick passes it, so only one of the two fade callbacks changes
+			// desiredAlphaLevel at a time. A tick that cannot get it within twice the delay is skipped.
 			if (mre.WaitOne(AlphaAccelerator.GetDelay() * 2) == false)
 			{
 				return ;
@@ -1064,6 +1064,7 @@ namespace ShotOnDesktop
 			Bitmap img = null;
 			img = (Bitmap) resourceManager.GetObject("display64");
 			e.Graphics.DrawImageUnscaled(img, this.rc64);
+			img.Dispose();
 		}
 
 		private void DrawOpenedShotPicture(PaintEventArgs e, int new_value)
@@ -1126,6 +1127,7 @@ namespace ShotOnDesktop
 			// set the color(opacity) of the image  
 			attributes.SetColorMatrix(matrix);
 			e.Graphics.DrawImage(bitmap, rc64, 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel, attributes);
+			attributes.Dispose();
 		}
 
 		private void DistancePanelPaint(object sender, PaintEventArgs e)
@@ -1157,6 +1159,7 @@ namespace ShotOnDesktop
 			if (null == registryKey) return false;
 
 			loc = (String) registryKey.GetValue("ShotOnDesktop");
+			registryKey.Close();
 			// Autostart counts as on only when the Run value names this executable, compared
 			// without regard to case.
 			return loc != null 
@@ -1186,6 +1189,7 @@ namespace ShotOnDesktop
 			catch (Exception)
 			{
 			}
+			registryKey.Close();
 		}
 
 		private void OnAutoStartMenuItemOnCheckedChanged(object sender, EventArgs e)

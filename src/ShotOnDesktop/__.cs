@@ -159,8 +159,8 @@ namespace ShotOnDesktop
             // The path is stored even when the check fails, so a later Redraw still attempts this
             // file.
             fileName = path;
-            // 260 is the classic Windows path limit. Success leaves the status unchanged; only
-            // failure sets ýç.ã.
+            // 260 is the classic Windows path limit. Failure sets ýç.ã; success clears an earlier
+            // failure and leaves any other status unchanged.
             if ((fileName.Length == 0) || (fileName.Length > 260) || !System.IO.File.Exists(fileName))
             {
                 mImageSettings = ýç.ã;
@@ -168,6 +168,8 @@ namespace ShotOnDesktop
             }
             else
             {
+                if (mImageSettings == ýç.ã)
+                    mImageSettings = ýç.ý;
                 return true;
             }
         }

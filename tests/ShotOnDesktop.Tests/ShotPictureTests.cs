@@ -82,6 +82,10 @@ namespace ShotOnDesktop.Tests
 			Assert.Equal(ýç.ã, broken.ImageStatus);
 			Assert.False(broken.Load(""));
 			Assert.False(broken.Load("/" + new string('a', 260)));
+
+			StandaloneImageHolder again = new StandaloneImageHolder(new Bitmap(1, 1));
+			Assert.False(again.UnCachedLoad(Path.Combine(Ui.Folder(), "gone.png")));
+			Assert.True(again.UnCachedLoad(Ui.Image(40, 30, Color.Red)));
 		}
 
 		[Fact]
