@@ -250,7 +250,7 @@ public class SettingsDataSet : DataSet
         row = this.CurrentImageTable.NewRow();
         row["FileName"] = value.FileName;
         row["FrameFileName"] = value.WatermarkFilename;
-        row["Caption"] = value.WatWAdjFilename;
+        row["Caption"] = value.CaptionText;
         this.CurrentImageTable.Rows.Add(row);
     }
 

@@ -6,7 +6,7 @@ namespace ShotOnDesktop
 	/// <summary>
 	/// Image entry that can be shown in a list view.
 	/// </summary>
-	public class ImageInformation:ýì
+	public class ImageInformation:Frame
 	{
 		/// <summary>
 		/// The file name passes straight through; every list behavior comes from the base type.
@@ -29,14 +29,14 @@ namespace ShotOnDesktop
 				//Copy ID
 				retVal = new System.Windows.Forms.ListViewItem("");
 				// The first column's text is empty; the row carries this value in Tag.
-				retVal.Tag = np.ì();
+				retVal.Tag = Self.ListTag();
 
 
 				// set name
 				retValitem = new System.Windows.Forms.ListViewItem.ListViewSubItem();
-				ýè pImageInfo = î();
+				FrameDescription pImageInfo = GetDescription();
 				// The same value that name lookups in ImageInformationList compare against.
-				retValitem.Text = pImageInfo.ì;
+				retValitem.Text = pImageInfo.Id;
 				retVal.SubItems.Add(retValitem);
 
 				return retVal;

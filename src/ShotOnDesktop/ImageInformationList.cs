@@ -21,14 +21,14 @@ namespace ShotOnDesktop
 		public String Name { get; set; }
 
 		/// <summary>
-		/// Each entry gets ë() and then Dispose().
+		/// Each entry gets ReleaseBitmap() and then Dispose().
 		/// </summary>
 		private void Delete()
 		{
 			for(int index=0;index<this.Count;index++)
 			{
                 ImageInformation pDoc = (ImageInformation)this[index];
-				pDoc.ë();
+				pDoc.ReleaseBitmap();
 				pDoc.Dispose();
 				pDoc = null;
 			}
@@ -52,15 +52,15 @@ namespace ShotOnDesktop
 				//Create a new item to add
                 pDoc = new ImageInformation(filepath);
 				//test if file existed (if not, the image is corrupt or never existed)
-				if((pDoc.ý()==ýç.ã) || (pDoc.ý() == default(ýç)))
+				if((pDoc.GetStatus()==ImageStatus.Failed) || (pDoc.GetStatus() == default(ImageStatus)))
 				{
 					continue;
 				}
-                pDoc.ã();
-				pDoc.ë();
+                pDoc.GetBitmap();
+				pDoc.ReleaseBitmap();
 
                 //Test if file existed (if not, the image is corrupt or never existed)
-				if (pDoc.ý() == ýç.ã)
+				if (pDoc.GetStatus() == ImageStatus.Failed)
 				{
 					continue;
 				}
@@ -85,8 +85,8 @@ namespace ShotOnDesktop
                 for (int index = 0; index < this.Count; index++)
                 {
                     pItem = (ImageInformation)this[index];
-                    ýè pi = pItem.î();
-                    pFindObjectName = pi.ì;
+                    FrameDescription pi = pItem.GetDescription();
+                    pFindObjectName = pi.Id;
                     if (pFindObjectName.ToLowerInvariant() == name.ToLowerInvariant())
                     {
                         return pItem;
@@ -145,8 +145,8 @@ namespace ShotOnDesktop
             for (index = 0; index < Count; index++)
             {
                 pItem = (ImageInformation)this[index];
-                ýè pi = pItem.î();
-                if (pi.ì.ToLowerInvariant() == name.ToLowerInvariant())
+                FrameDescription pi = pItem.GetDescription();
+                if (pi.Id.ToLowerInvariant() == name.ToLowerInvariant())
                 {
                     return index;
                 }

@@ -7,57 +7,57 @@ namespace ShotOnDesktop
 	/// <summary>
 	/// Status of an image or a frame. The default value, 0, means that no file is named.
 	/// </summary>
-	public enum ýç
+	public enum ImageStatus
 	{
 		/// <summary>Named and there, not loaded.</summary>
-		ý = 1,
+		Found = 1,
 		/// <summary>Loaded.</summary>
-		ì,
+		Loaded,
 		/// <summary>Ready: drawn, or the frame's bitmap held.</summary>
-		â,
+		Ready,
 		/// <summary>Missing or undecodable.</summary>
-		ã
+		Failed
 	}
 
 	/// <summary>
-	/// How an image is fitted; è is the mode used when none is given.
+	/// How an image is fitted; Default is the mode used when none is given.
 	/// </summary>
-	public enum ýû
+	public enum FitMode
 	{
-		è,
+		Default,
 		Off,
 		StretchToFit
 	}
 
 	/// <summary>
-	/// A frame's description: ì is its id, the file name without folder, so one id names the
+	/// A frame's description: Id is its id, the file name without folder, so one id names the
 	/// frame in both the landscape and the portrait form of a frameset.
 	/// </summary>
-	public struct ýè
+	public struct FrameDescription
 	{
-		public readonly String ì;
+		public readonly String Id;
 
-		public ýè(String id)
+		public FrameDescription(String id)
 		{
-			ì = id;
+			Id = id;
 		}
 	}
 
 	/// <summary>
-	/// The caption's placing in its area: æ.â is the text layout it is drawn with.
+	/// The caption's placing in its area: TextLayout.Format is the text layout it is drawn with.
 	/// </summary>
-	public class ãô
+	public class CaptionPlacing
 	{
 		public struct Layout
 		{
-			public StringFormat â;
+			public StringFormat Format;
 		}
 
-		public Layout æ;
+		public Layout TextLayout;
 
-		public ãô(StringFormat format)
+		public CaptionPlacing(StringFormat format)
 		{
-			æ.â = format;
+			TextLayout.Format = format;
 		}
 	}
 
@@ -65,25 +65,25 @@ namespace ShotOnDesktop
 	/// A frame ("watermark"): a PNG with a transparent window for the photo, and room for the
 	/// caption below that window.
 	/// </summary>
-	public class ýì : IDisposable
+	public class Frame : IDisposable
 	{
-		private static readonly ãô centred = new ãô(new StringFormat {
+		private static readonly CaptionPlacing centred = new CaptionPlacing(new StringFormat {
 			Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
 
 		private String file;
-		private ýç status;
+		private ImageStatus status;
 		private Bitmap bitmap;
 		/// <summary>
 		/// The photo window as parts of the frame's width and height, found when the bitmap loads.
 		/// </summary>
 		private RectangleF window = new RectangleF(0, 0, 1, 1);
 
-		public ýì(String file)
+		public Frame(String file)
 		{
-			å(file);
+			SetFileName(file);
 		}
 
-		public String ò()
+		public String GetFileName()
 		{
 			return file;
 		}
@@ -91,18 +91,18 @@ namespace ShotOnDesktop
 		/// <summary>
 		/// Names another file: the bitmap is let go and the status follows the new file.
 		/// </summary>
-		public void å(String file)
+		public void SetFileName(String file)
 		{
-			ë();
+			ReleaseBitmap();
 			this.file = file;
 			if( file.Length == 0 ) {
-				status = default(ýç);
+				status = default(ImageStatus);
 			} else {
-				status = File.Exists(file) ? ýç.ý : ýç.ã;
+				status = File.Exists(file) ? ImageStatus.Found : ImageStatus.Failed;
 			}
 		}
 
-		public ýç ý()
+		public ImageStatus GetStatus()
 		{
 			return status;
 		}
@@ -110,15 +110,15 @@ namespace ShotOnDesktop
 		/// <summary>
 		/// The frame's bitmap, loaded when needed; null when no frame is named or it does not load.
 		/// </summary>
-		public Bitmap ã()
+		public Bitmap GetBitmap()
 		{
-			if( ( bitmap == null ) && ( status == ýç.ý ) ) {
+			if( ( bitmap == null ) && ( status == ImageStatus.Found ) ) {
 				try {
 					bitmap = new Bitmap(file);
 					window = FindWindow(bitmap);
-					status = ýç.â;
+					status = ImageStatus.Ready;
 				} catch( Exception ) {
-					status = ýç.ã;
+					status = ImageStatus.Failed;
 				}
 			}
 			return bitmap;
@@ -127,39 +127,39 @@ namespace ShotOnDesktop
 		/// <summary>
 		/// Lets the bitmap go; a failed frame stays failed.
 		/// </summary>
-		public void ë()
+		public void ReleaseBitmap()
 		{
 			if( bitmap != null ) {
 				bitmap.Dispose();
 				bitmap = null;
 			}
-			if( status == ýç.â ) {
-				status = ýç.ý;
+			if( status == ImageStatus.Ready ) {
+				status = ImageStatus.Found;
 			}
 		}
 
 		public void Dispose()
 		{
-			ë();
+			ReleaseBitmap();
 		}
 
 		/// <summary>
 		/// Takes another frame's file; none clears the frame.
 		/// </summary>
-		public void ì(ýì other)
+		public void CopyFrom(Frame other)
 		{
-			å(( other == null ) ? "" : other.ò());
+			SetFileName(( other == null ) ? "" : other.GetFileName());
 		}
 
-		public ýè î()
+		public FrameDescription GetDescription()
 		{
-			return new ýè(Path.GetFileName(file));
+			return new FrameDescription(Path.GetFileName(file));
 		}
 
 		/// <summary>
 		/// The frame itself, as a list row hands it on.
 		/// </summary>
-		protected ýì np
+		protected Frame Self
 		{
 			get {
 				return this;
@@ -169,7 +169,7 @@ namespace ShotOnDesktop
 		/// <summary>
 		/// The value a list row carries in Tag: the frame, whose bitmap draws the thumbnail.
 		/// </summary>
-		public ýì ì()
+		public Frame ListTag()
 		{
 			return this;
 		}
@@ -177,7 +177,7 @@ namespace ShotOnDesktop
 		/// <summary>
 		/// The photo's rectangle when the frame covers (x, y, w, h).
 		/// </summary>
-		public Rectangle æ(int x, int y, int w, int h)
+		public Rectangle GetPhotoArea(int x, int y, int w, int h)
 		{
 			return Rectangle.Round(new RectangleF(x + window.X * w, y + window.Y * h, window.Width * w, window.Height * h));
 		}
@@ -186,7 +186,7 @@ namespace ShotOnDesktop
 		/// The caption's rectangle: below the photo window while the frame's bitmap is held, else
 		/// the lowest fifth of (x, y, w, h).
 		/// </summary>
-		public Rectangle í(int x, int y, int w, int h)
+		public Rectangle GetCaptionArea(int x, int y, int w, int h)
 		{
 			if( bitmap == null ) {
 				return new Rectangle(x, y + h * 4 / 5, w, h / 5);
@@ -194,7 +194,7 @@ namespace ShotOnDesktop
 			return Rectangle.Round(new RectangleF(x + window.X * w, y + window.Bottom * h, window.Width * w, ( 1 - window.Bottom ) * h));
 		}
 
-		public ãô ä()
+		public CaptionPlacing GetCaptionPlacing()
 		{
 			return centred;
 		}
@@ -219,30 +219,30 @@ namespace ShotOnDesktop
 	/// <summary>
 	/// The caption: its text, drawn into the area the frame gives it.
 	/// </summary>
-	public class ýã : IDisposable
+	public class Caption : IDisposable
 	{
 		private String text;
 
-		public ýã() : this("")
+		public Caption() : this("")
 		{
 		}
 
-		public ýã(String text)
+		public Caption(String text)
 		{
 			this.text = text;
 		}
 
-		public String ã()
+		public String GetText()
 		{
 			return text;
 		}
 
-		public void ý(String text)
+		public void SetText(String text)
 		{
 			this.text = text;
 		}
 
-		public void å(ýã other)
+		public void CopyFrom(Caption other)
 		{
 			text = other.text;
 		}
@@ -250,7 +250,7 @@ namespace ShotOnDesktop
 		/// <summary>
 		/// Draws the text in rect, its height a third of the rectangle's.
 		/// </summary>
-		public void ò(Graphics graphics, StringFormat placing, Rectangle rect)
+		public void Draw(Graphics graphics, StringFormat placing, Rectangle rect)
 		{
 			if( ( text.Length == 0 ) || ( rect.Height <= 0 ) ) {
 				return;

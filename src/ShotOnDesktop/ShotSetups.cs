@@ -38,8 +38,8 @@ namespace ShotOnDesktop.ShotSetups
 			if( e.Item.Selected ) {
 				e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds);
 			}
-			ýì frame = (ýì) e.Item.Tag;
-			Bitmap image = frame.ã();
+			Frame frame = (Frame) e.Item.Tag;
+			Bitmap image = frame.GetBitmap();
 			if( image != null ) {
 				Rectangle area = e.Bounds;
 				area.Inflate(-4, -4);
@@ -48,7 +48,7 @@ namespace ShotOnDesktop.ShotSetups
 				e.Graphics.DrawImage(image, area.X + ( area.Width - size.Width ) / 2,
 					area.Y + ( area.Height - size.Height ) / 2, size.Width, size.Height);
 			}
-			frame.ë();
+			frame.ReleaseBitmap();
 		}
 	}
 }

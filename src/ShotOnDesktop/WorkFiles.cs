@@ -79,8 +79,8 @@ namespace ShotOnDesktop
 				// Clear frame is offered only when a frame is partly in use: above Empty and not
 				// Full.
 				this.clearFrameBtn.Enabled =
-					( this._baseFrames.WatermarkProperties.ý() > default(ýç) )
-						&& ( this._baseFrames.WatermarkProperties.ý() != ýç.ã );
+					( this._baseFrames.WatermarkProperties.GetStatus() > default(ImageStatus) )
+						&& ( this._baseFrames.WatermarkProperties.GetStatus() != ImageStatus.Failed );
 				this._step = 0;
 				Point windowLocation = location;
 				// Shifting by the form's own size puts its bottom-right corner at the given point.
@@ -469,15 +469,15 @@ namespace ShotOnDesktop
 				// back. The current frame is then looked up again by its id in the new set.
 				if( hadImage != this._baseFrames.IsOrentationLandscape ) {
 					if( this._FramemasterFramesets.SelectBestFrameset(this._baseFrames.IsOrentationLandscape) ) {
-						ýè desc =
-							this._baseFrames.WatermarkProperties.î();
-						this._baseFrames.WatermarkProperties.ì(this._FramemasterFramesets.CurrentFrameset[desc.ì]);
+						FrameDescription desc =
+							this._baseFrames.WatermarkProperties.GetDescription();
+						this._baseFrames.WatermarkProperties.CopyFrom(this._FramemasterFramesets.CurrentFrameset[desc.Id]);
 					}
 
 					// An Empty or Full frame has no set of its own, so the first frameset is
 					// shown.
-					if( ( this._baseFrames.WatermarkProperties.ý() == default(ýç) )
-					    || ( this._baseFrames.WatermarkProperties.ý() == ýç.ã ) ) {
+					if( ( this._baseFrames.WatermarkProperties.GetStatus() == default(ImageStatus) )
+					    || ( this._baseFrames.WatermarkProperties.GetStatus() == ImageStatus.Failed ) ) {
 						this.framesetsComboBox.SelectedIndex = 0;
 					}
 				}
@@ -551,8 +551,8 @@ namespace ShotOnDesktop
 			this._baseFrames.WatermarkFilename = String.Empty;
 			this.framesListView.SelectedIndices.Clear();
 			this.clearFrameBtn.Enabled =
-				( this._baseFrames.WatermarkProperties.ý() > default(ýç) )
-					&& ( this._baseFrames.WatermarkProperties.ý() != ýç.ã );
+				( this._baseFrames.WatermarkProperties.GetStatus() > default(ImageStatus) )
+					&& ( this._baseFrames.WatermarkProperties.GetStatus() != ImageStatus.Failed );
 			this.previewPanel.Refresh();
 		}
 
@@ -572,9 +572,9 @@ namespace ShotOnDesktop
 				this.framesListView.EnsureVisible(this.framesListView.SelectedIndices[0]);
 			} else {
 				try {
-					ýè desc = this._baseFrames.WatermarkProperties.î();
+					FrameDescription desc = this._baseFrames.WatermarkProperties.GetDescription();
 					Int32 targetIndex =
-						this._FramemasterFramesets.CurrentFrameset.GetIndexFromName(desc.ì);
+						this._FramemasterFramesets.CurrentFrameset.GetIndexFromName(desc.Id);
 					this.framesListView.EnsureVisible(targetIndex);
 				} catch( Exception ) {
 				}
@@ -600,8 +600,8 @@ namespace ShotOnDesktop
 			}
 
 			// Repainting only on a real change avoids redraws when the same item is reselected.
-			if( this._baseFrames.WatermarkFilename != selectedFrame.ò() ) {
-				this._baseFrames.WatermarkFilename = selectedFrame.ò();
+			if( this._baseFrames.WatermarkFilename != selectedFrame.GetFileName() ) {
+				this._baseFrames.WatermarkFilename = selectedFrame.GetFileName();
 				this.clearFrameBtn.Enabled = true;
 				this.previewPanel.Refresh();
 			}
@@ -624,8 +624,8 @@ namespace ShotOnDesktop
 		private void FramesListViewDrawItem(Object sender, DrawListViewItemEventArgs listEvent)
 		{
 			if( this.framesListView.SelectedIndices.Count == 0 ) {
-				ýè frameDesc = this._baseFrames.WatermarkProperties.î();
-				if( listEvent.Item.SubItems[1].Text.ToLowerInvariant() == frameDesc.ì.ToLowerInvariant() ) {
+				FrameDescription frameDesc = this._baseFrames.WatermarkProperties.GetDescription();
+				if( listEvent.Item.SubItems[1].Text.ToLowerInvariant() == frameDesc.Id.ToLowerInvariant() ) {
 					listEvent.Item.Selected = true;
 				}
 			}
@@ -660,7 +660,7 @@ namespace ShotOnDesktop
 				return;
 			}
 			this.framesetsComboBox.Items.AddRange(this._FramemasterFramesets.Names);
-			if( this._baseFrames.WatermarkProperties.ý() == default(ýç) ) {
+			if( this._baseFrames.WatermarkProperties.GetStatus() == default(ImageStatus) ) {
 				this.framesetsComboBox.SelectedIndex = 0;
 			} else if( this._FramemasterFramesets.SelectFramesetOf(this._baseFrames.WatermarkFilename, this._baseFrames.IsOrentationLandscape) ) {
 				this.framesetsComboBox.Text = this._FramemasterFramesets.CurrentFrameset.Name;
@@ -688,7 +688,7 @@ namespace ShotOnDesktop
 
 		private void CaptionTextBoxTextChanged(Object sender, EventArgs e)
 		{
-			this._baseFrames.WatWAdjFilename = this.captionTextBox.Text;
+			this._baseFrames.CaptionText = this.captionTextBox.Text;
 			this.previewPanel.Refresh();
 		}
 
@@ -743,7 +743,7 @@ namespace ShotOnDesktop
 
 			// The handler is attached after the text is filled in, so loading the stored caption
 			// does not write it back or repaint.
-			this.captionTextBox.Text = this._baseFrames.WatWAdjFilename;
+			this.captionTextBox.Text = this._baseFrames.CaptionText;
 			this.captionTextBox.TextChanged += new EventHandler(this.CaptionTextBoxTextChanged);
 
 		}

@@ -30,9 +30,9 @@ namespace ShotOnDesktop
         /// fit modes.
         /// </summary>
         private System.Drawing.Rectangle adjRect;
-        private ýç mImageSettings;
-        private ýì queuedWatermark;
-        private ýã mWatermarkBitmap;
+        private ImageStatus mImageStatus;
+        private Frame queuedWatermark;
+        private Caption mCaption;
         /// <summary>
         /// Shared by every holder. The first constructor to run creates it, and later holders reuse
         /// it.
@@ -51,13 +51,13 @@ namespace ShotOnDesktop
             // The sentinel keeps Redraw's empty-name check from failing when there is no file.
             // FileName hides it by returning "".
             fileName = mrsLoadedFromResource;
-            mImageSettings = ýç.ý;
-            queuedWatermark = new ýì("");
+            mImageStatus = ImageStatus.Found;
+            queuedWatermark = new Frame("");
             resizedImage = null;
             // The holder takes ownership of the caller's bitmap and disposes it on Clear or
             // Dispose, so the caller must not dispose it.
             fitToFrameImage = bitmap;
-            mWatermarkBitmap = new ýã();
+            mCaption = new Caption();
 
             //if ImageAttribute is not already initialised
             //Initial adjustments to image
@@ -77,19 +77,19 @@ namespace ShotOnDesktop
         /// </summary>
         /// <param name="imageFilename">Image to use</param>
         /// <param name="watermarkFilename">Watermark to use</param>
-        /// <param name="watermarkBitmapFilename">Watermark bitmap to use</param>
+        /// <param name="caption">Caption to use</param>
         /// ------------------------------------------------------------------------
-        public ImageHolder(string imageFilename, string watermarkFilename, string watermarkBitmapFilename)
+        public ImageHolder(string imageFilename, string watermarkFilename, string caption)
         {
             adjRect = System.Drawing.Rectangle.Empty;
-            mImageSettings = ýç.ý;
+            mImageStatus = ImageStatus.Found;
 
-            // The result is ignored. A missing file leaves status ýç.ã, but the holder is still
-            // built. The pixels are read later, in Redraw or ImageLoaded.
+            // The result is ignored. A missing file leaves status ImageStatus.Failed, but the holder is
+            // still built. The pixels are read later, in Redraw or ImageLoaded.
             Load(imageFilename);
 
-            queuedWatermark = new ýì(watermarkFilename);
-            mWatermarkBitmap = new ýã(watermarkBitmapFilename);
+            queuedWatermark = new Frame(watermarkFilename);
+            mCaption = new Caption(caption);
 
             //if ImageAttribute is not already initialised
             //Initial adjustments to image
@@ -111,11 +111,11 @@ namespace ShotOnDesktop
         {
             adjRect = System.Drawing.Rectangle.Empty;
             fileName = "";
-            mImageSettings = ýç.ý;
-            queuedWatermark = new ýì("");
+            mImageStatus = ImageStatus.Found;
+            queuedWatermark = new Frame("");
             resizedImage = null;
             fitToFrameImage = null;
-            mWatermarkBitmap = new ýã();
+            mCaption = new Caption();
 
             //if ImageAttribute is not already initialised
             //Initial adjustments to image
@@ -141,8 +141,8 @@ namespace ShotOnDesktop
                 fitToFrameImage.Dispose();
             if (queuedWatermark != null)
                 queuedWatermark.Dispose();
-            if (mWatermarkBitmap != null)
-                mWatermarkBitmap.Dispose();
+            if (mCaption != null)
+                mCaption.Dispose();
         }
 
 
@@ -159,17 +159,17 @@ namespace ShotOnDesktop
             // The path is stored even when the check fails, so a later Redraw still attempts this
             // file.
             fileName = path;
-            // 260 is the classic Windows path limit. Failure sets ýç.ã; success clears an earlier
-            // failure and leaves any other status unchanged.
+            // 260 is the classic Windows path limit. Failure sets ImageStatus.Failed; success clears an
+            // earlier failure and leaves any other status unchanged.
             if ((fileName.Length == 0) || (fileName.Length > 260) || !System.IO.File.Exists(fileName))
             {
-                mImageSettings = ýç.ã;
+                mImageStatus = ImageStatus.Failed;
                 return false;
             }
             else
             {
-                if (mImageSettings == ýç.ã)
-                    mImageSettings = ýç.ý;
+                if (mImageStatus == ImageStatus.Failed)
+                    mImageStatus = ImageStatus.Found;
                 return true;
             }
         }
@@ -184,12 +184,12 @@ namespace ShotOnDesktop
         /// <param name="rect">Rectangle to control</param>
         /// <returns>True if successfull, otherwise false</returns>
         /// ------------------------------------------------------------------------
-        public bool Draw(ýû fitMode, System.Drawing.Rectangle rect)
+        public bool Draw(FitMode fitMode, System.Drawing.Rectangle rect)
         {
 
-            // Redraw sets ýç.â on success. ClearResizedImage resets it, so changing a watermark
-            // forces a rebuild on the next Draw.
-            if (mImageSettings == ýç.â)
+            // Redraw sets ImageStatus.Ready on success. ClearResizedImage resets it, so changing a
+            // watermark forces a rebuild on the next Draw.
+            if (mImageStatus == ImageStatus.Ready)
             {
                 //already drawn
                 return true;
@@ -210,8 +210,8 @@ namespace ShotOnDesktop
         /// ------------------------------------------------------------------------
         public bool Draw(System.Drawing.Rectangle rect)
         {
-            // ýû.è is the fit mode used when none is given.
-            System.Boolean retVal = Draw(ýû.è, rect);
+            // FitMode.Default is the fit mode used when none is given.
+            System.Boolean retVal = Draw(FitMode.Default, rect);
 
             return retVal;
         }
@@ -224,7 +224,7 @@ namespace ShotOnDesktop
         /// <param name="rect">Rectangle to control</param>
         /// <returns>True if successfull, otherwise false</returns>
         /// ------------------------------------------------------------------------
-        public bool Redraw(ýû fitMode, System.Drawing.Rectangle rect)
+        public bool Redraw(FitMode fitMode, System.Drawing.Rectangle rect)
         {
 
             System.Drawing.Graphics graphics = null;
@@ -234,7 +234,7 @@ namespace ShotOnDesktop
             // Only an empty name fails here; the bitmap constructor's sentinel passes.
             if (fileName.Length == 0)
             {
-                mImageSettings = ýç.ã;
+                mImageStatus = ImageStatus.Failed;
                 return false;
             }
 
@@ -254,13 +254,13 @@ namespace ShotOnDesktop
                 //load image
                 try
                 {
-                    // Any decode or IO error marks the holder ýç.ã, and the old scaled image is
-                    // already gone.
+                    // Any decode or IO error marks the holder ImageStatus.Failed, and the old scaled image
+                    // is already gone.
                     fitToFrameImage = new System.Drawing.Bitmap(fileName);
                 }
                 catch (System.Exception)
                 {
-                    mImageSettings = ýç.ã;
+                    mImageStatus = ImageStatus.Failed;
                     return false;
                 }
             }
@@ -281,8 +281,8 @@ namespace ShotOnDesktop
             // above. For 800x600 in 800x800 the offset is X 0, Y 100.
             switch (fitMode)
             {
-                case ýû.Off:
-                case ýû.StretchToFit:
+                case FitMode.Off:
+                case FitMode.StretchToFit:
                     adjRect.X = (rect.Width - adjRect.Width) / 2;
                     adjRect.Y = (rect.Height - adjRect.Height) / 2;
                     break;
@@ -300,7 +300,7 @@ namespace ShotOnDesktop
             if (watermark != null)
             {
                 // draw into the area given by the watermark
-                Rectangle localstretch = queuedWatermark.æ(0, 0, adjRect.Width, adjRect.Height);
+                Rectangle localstretch = queuedWatermark.GetPhotoArea(0, 0, adjRect.Width, adjRect.Height);
                 // The image is squeezed into the area the watermark settings return, not the full
                 // scaled size.
                 graphics.DrawImage(
@@ -341,13 +341,13 @@ namespace ShotOnDesktop
                                     mImageAttributes);
             }
             // The watermark bitmap is drawn last, over both the image and the watermark.
-            localRect = queuedWatermark.í(0, 0, adjRect.Width, adjRect.Height);
-            ãô positioning = queuedWatermark.ä();
-            mWatermarkBitmap.ò(graphics, positioning.æ.â, localRect);
+            localRect = queuedWatermark.GetCaptionArea(0, 0, adjRect.Width, adjRect.Height);
+            CaptionPlacing positioning = queuedWatermark.GetCaptionPlacing();
+            mCaption.Draw(graphics, positioning.TextLayout.Format, localRect);
             graphics.Dispose();
             // Set only after every drawing step completes; Draw uses it to skip repeat work.
-            mImageSettings = ýç.â;
-            queuedWatermark.ë();
+            mImageStatus = ImageStatus.Ready;
+            queuedWatermark.ReleaseBitmap();
             return true;
         }
 
@@ -360,7 +360,7 @@ namespace ShotOnDesktop
         /// ------------------------------------------------------------------------
         public bool Redraw(System.Drawing.Rectangle rect)
         {
-            System.Boolean retVal = Redraw(ýû.è, rect);
+            System.Boolean retVal = Redraw(FitMode.Default, rect);
 
             return retVal;
         }
@@ -376,9 +376,9 @@ namespace ShotOnDesktop
         {
             // A watermark is used only in these two states; in any other state the image is drawn
             // without one.
-            if ((queuedWatermark.ý() == ýç.â) || (queuedWatermark.ý() == ýç.ý))
+            if ((queuedWatermark.GetStatus() == ImageStatus.Ready) || (queuedWatermark.GetStatus() == ImageStatus.Found))
             {
-                return queuedWatermark.ã();
+                return queuedWatermark.GetBitmap();
             }
             else
             {
@@ -443,11 +443,11 @@ namespace ShotOnDesktop
             }
             adjRect = System.Drawing.Rectangle.Empty;
             // A failed load stays failed after clearing, so callers still see the error.
-            if (mImageSettings != ýç.ã)
+            if (mImageStatus != ImageStatus.Failed)
             {
-                mImageSettings = ýç.ý;
+                mImageStatus = ImageStatus.Found;
             }
-            queuedWatermark.ë();
+            queuedWatermark.ReleaseBitmap();
         }
 
         /// ------------------------------------------------------------------------
@@ -462,7 +462,7 @@ namespace ShotOnDesktop
             if (fitToFrameImage != null)
             {
                 // Always re-reads from disk. On failure the source stays null and the status
-                // becomes ýç.ã.
+                // becomes ImageStatus.Failed.
                 fitToFrameImage.Dispose();
                 fitToFrameImage = null;
             }
@@ -471,12 +471,12 @@ namespace ShotOnDesktop
             try
             {
                 fitToFrameImage = new System.Drawing.Bitmap(fileName);
-                mImageSettings = ýç.ì;
+                mImageStatus = ImageStatus.Loaded;
                 return true;
             }
             catch (System.Exception)
             {
-                mImageSettings = ýç.ã;
+                mImageStatus = ImageStatus.Failed;
             }
             return false;
         }
@@ -486,11 +486,11 @@ namespace ShotOnDesktop
         /// Gets the status of the image
         /// </summary>
         /// ------------------------------------------------------------------------
-        public ýç ImageStatus
+        public ImageStatus ImageStatus
         {
             get
             {
-                return mImageSettings;
+                return mImageStatus;
             }
         }
 
@@ -529,18 +529,18 @@ namespace ShotOnDesktop
             adjRect = src.adjRect;
             // The status is copied as well, so a drawn source keeps Draw from redrawing in this
             // copy.
-            mImageSettings = src.mImageSettings;
+            mImageStatus = src.mImageStatus;
 
             //Copy over watermark settings
             if (src.queuedWatermark != null)
             {
-                queuedWatermark.ì(src.queuedWatermark);
+                queuedWatermark.CopyFrom(src.queuedWatermark);
             }
 
             //Copy over watermark settings
-            if (src.mWatermarkBitmap != null)
+            if (src.mCaption != null)
             {
-                mWatermarkBitmap.å(src.mWatermarkBitmap);
+                mCaption.CopyFrom(src.mCaption);
             }
         }
 
@@ -572,7 +572,7 @@ namespace ShotOnDesktop
         /// </summary>
         /// <returns>Watermark data</returns>
         /// ------------------------------------------------------------------------
-        public ýì WatermarkProperties
+        public Frame WatermarkProperties
         {
             get
             {
@@ -596,28 +596,28 @@ namespace ShotOnDesktop
         {
             get
             {
-                return queuedWatermark.ò();
+                return queuedWatermark.GetFileName();
 
             }
             set
             {
                 // Clearing first makes the next Draw rebuild with the new watermark.
                 ClearResizedImage();
-                queuedWatermark.å(value);
+                queuedWatermark.SetFileName(value);
             }
         }
 
-        public System.String WatWAdjFilename
+        public System.String CaptionText
         {
             get
             {
-                return mWatermarkBitmap.ã();
+                return mCaption.GetText();
             }
             set
             {
                 // Same rule as WatermarkFilename: the scaled image is rebuilt with the new bitmap.
                 ClearResizedImage();
-                mWatermarkBitmap.ý(value);
+                mCaption.SetText(value);
             }
         }
 
@@ -668,7 +668,7 @@ namespace ShotOnDesktop
         /// Default
         /// </summary>
         /// ----------------------------------------------------------
-        public StandaloneImageHolder(string imageFilename, string watermarkFilename, string watermarkBitmapFilename) : base(imageFilename, watermarkFilename, watermarkBitmapFilename) { }
+        public StandaloneImageHolder(string imageFilename, string watermarkFilename, string caption) : base(imageFilename, watermarkFilename, caption) { }
 
         /// ----------------------------------------------------------
         /// <summary>
@@ -693,14 +693,14 @@ namespace ShotOnDesktop
             this.Load(path);
 
             //test image if exists
-            if (this.ImageStatus == ýç.ã)
+            if (this.ImageStatus == ImageStatus.Failed)
                 return false;
 
             //load
             this.ImageLoaded();
             // The first check catches a missing or over-long path; this one catches a file that
             // exists but cannot be decoded.
-            if (this.ImageStatus == ýç.ã)
+            if (this.ImageStatus == ImageStatus.Failed)
                 return false;
 
             return true;

@@ -55,7 +55,7 @@ namespace ShotOnDesktop.Tests
 
 			form = Ui.Start();
 			ImageHolder shot = Ui.Get<ImageHolder>(form, "shotImage");
-			Assert.Equal(new[] { image, frame, "Caption" }, new[] { shot.FileName, shot.WatermarkFilename, shot.WatWAdjFilename });
+			Assert.Equal(new[] { image, frame, "Caption" }, new[] { shot.FileName, shot.WatermarkFilename, shot.CaptionText });
 			Assert.Equal(new Rectangle(location, new Size(300, 300)), form.DesktopBounds);
 			Assert.Equal(128, Ui.Slider(form, "opacityCtlHost").Value);
 			Assert.Equal(200, Ui.Slider(form, "distanceCtlHost").Value);

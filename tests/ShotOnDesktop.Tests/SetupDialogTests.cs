@@ -65,14 +65,14 @@ namespace ShotOnDesktop.Tests
 			next.PerformClick();
 			Assert.False(next.Enabled);
 			Ui.Get<TextBox>(dialog, "captionTextBox").Text = "Hello";
-			Assert.Equal("Hello", dialog.ShotMasterData.WatWAdjFilename);
+			Assert.Equal("Hello", dialog.ShotMasterData.CaptionText);
 
 			back.PerformClick();
 			clear.PerformClick();
 			Assert.Equal("", dialog.ShotMasterData.WatermarkFilename);
 			Assert.False(clear.Enabled);
 
-			Assert.Equal(new[] { landscape, "", "" }, new[] { shot.FileName, shot.WatermarkFilename, shot.WatWAdjFilename });
+			Assert.Equal(new[] { landscape, "", "" }, new[] { shot.FileName, shot.WatermarkFilename, shot.CaptionText });
 			dialog.Close();
 		}
 
@@ -85,7 +85,7 @@ namespace ShotOnDesktop.Tests
 			Choose(dialog, Ui.NotAnImage());
 
 			Assert.Equal("None", Ui.Get<Label>(dialog, "currentImagePathLabel").Text);
-			Assert.Equal(ýç.ã, dialog.ShotMasterData.ImageStatus);
+			Assert.Equal(ImageStatus.Failed, dialog.ShotMasterData.ImageStatus);
 			dialog.Close();
 		}
 

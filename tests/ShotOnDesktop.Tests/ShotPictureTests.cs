@@ -63,9 +63,9 @@ namespace ShotOnDesktop.Tests
 
 			shot.Redraw(new Rectangle(0, 0, 800, 800));
 			Assert.Equal(new Rectangle(0, 0, 800, 600), shot.AdjustedArea);
-			shot.Redraw(ýû.Off, new Rectangle(0, 0, 800, 800));
+			shot.Redraw(FitMode.Off, new Rectangle(0, 0, 800, 800));
 			Assert.Equal(new Rectangle(0, 100, 800, 600), shot.AdjustedArea);
-			shot.Redraw(ýû.StretchToFit, new Rectangle(0, 0, 300, 800));
+			shot.Redraw(FitMode.StretchToFit, new Rectangle(0, 0, 300, 800));
 			Assert.Equal(new Rectangle(0, 287, 300, 225), shot.AdjustedArea);
 		}
 
@@ -73,13 +73,13 @@ namespace ShotOnDesktop.Tests
 		public void AMissingOrUndecodableImageFails()
 		{
 			ImageHolder missing = new ImageHolder(Path.Combine(Ui.Folder(), "gone.png"), "", "");
-			Assert.Equal(ýç.ã, missing.ImageStatus);
+			Assert.Equal(ImageStatus.Failed, missing.ImageStatus);
 			Assert.False(missing.Draw(new Rectangle(0, 0, 100, 100)));
 
 			ImageHolder broken = new ImageHolder();
 			Assert.True(broken.Load(Ui.NotAnImage()));
 			Assert.False(broken.ImageLoaded());
-			Assert.Equal(ýç.ã, broken.ImageStatus);
+			Assert.Equal(ImageStatus.Failed, broken.ImageStatus);
 			Assert.False(broken.Load(""));
 			Assert.False(broken.Load("/" + new string('a', 260)));
 
@@ -97,36 +97,36 @@ namespace ShotOnDesktop.Tests
 			ImageHolder copy = new ImageHolder();
 			copy.Copy(shot);
 
-			Assert.Equal(new[] { image, Cream, "A" }, new[] { copy.FileName, copy.WatermarkFilename, copy.WatWAdjFilename });
+			Assert.Equal(new[] { image, Cream, "A" }, new[] { copy.FileName, copy.WatermarkFilename, copy.CaptionText });
 			copy.WatermarkFilename = "";
-			copy.WatWAdjFilename = "B";
+			copy.CaptionText = "B";
 			copy.Redraw(new Rectangle(0, 0, 200, 200));
-			Assert.Equal(new[] { Cream, "A" }, new[] { shot.WatermarkFilename, shot.WatWAdjFilename });
+			Assert.Equal(new[] { Cream, "A" }, new[] { shot.WatermarkFilename, shot.CaptionText });
 			Assert.Equal(new Size(400, 300), shot.ResizedImage.Size);
 		}
 
 		[Fact]
 		public void AFramesStatusFollowsItsFile()
 		{
-			Assert.Equal(default(ýç), new ýì("").ý());
-			Assert.Equal(ýç.ã, new ýì(Path.Combine(Ui.Folder(), "gone.png")).ý());
+			Assert.Equal(default(ImageStatus), new Frame("").GetStatus());
+			Assert.Equal(ImageStatus.Failed, new Frame(Path.Combine(Ui.Folder(), "gone.png")).GetStatus());
 
-			ýì frame = new ýì(Cream);
-			Assert.Equal(ýç.ý, frame.ý());
-			Assert.NotNull(frame.ã());
-			Assert.Equal(ýç.â, frame.ý());
-			Assert.Equal(new Rectangle(20, 20, 360, 260), frame.æ(0, 0, 400, 340));
-			Assert.Equal(new Rectangle(20, 280, 360, 60), frame.í(0, 0, 400, 340));
-			frame.ë();
-			Assert.Equal(ýç.ý, frame.ý());
-			Assert.Equal("Cream.png", frame.î().ì);
-			frame.ì(null);
-			Assert.Equal(default(ýç), frame.ý());
+			Frame frame = new Frame(Cream);
+			Assert.Equal(ImageStatus.Found, frame.GetStatus());
+			Assert.NotNull(frame.GetBitmap());
+			Assert.Equal(ImageStatus.Ready, frame.GetStatus());
+			Assert.Equal(new Rectangle(20, 20, 360, 260), frame.GetPhotoArea(0, 0, 400, 340));
+			Assert.Equal(new Rectangle(20, 280, 360, 60), frame.GetCaptionArea(0, 0, 400, 340));
+			frame.ReleaseBitmap();
+			Assert.Equal(ImageStatus.Found, frame.GetStatus());
+			Assert.Equal("Cream.png", frame.GetDescription().Id);
+			frame.CopyFrom(null);
+			Assert.Equal(default(ImageStatus), frame.GetStatus());
 
-			ýì broken = new ýì(Ui.NotAnImage());
-			Assert.Null(broken.ã());
-			broken.ë();
-			Assert.Equal(ýç.ã, broken.ý());
+			Frame broken = new Frame(Ui.NotAnImage());
+			Assert.Null(broken.GetBitmap());
+			broken.ReleaseBitmap();
+			Assert.Equal(ImageStatus.Failed, broken.GetStatus());
 		}
 
 		[Fact]
@@ -138,7 +138,7 @@ namespace ShotOnDesktop.Tests
 			ImageInformationList list = new ImageInformationList();
 			list.AddImages(folder, new[] { "x/Cream.png", "x/Note.png", "x/Gone.png" });
 
-			Assert.Equal(Path.Combine(folder, "Cream.png"), ((ImageInformation) Assert.Single(list)).ò());
+			Assert.Equal(Path.Combine(folder, "Cream.png"), ((ImageInformation) Assert.Single(list)).GetFileName());
 			Assert.Same(list[0], list["CREAM.PNG"]);
 			Assert.Equal(0, list.GetIndexFromName("cream.png"));
 			Assert.Equal(-1, list.GetIndexFromName("Gone.png"));
@@ -164,8 +164,8 @@ namespace ShotOnDesktop.Tests
 			Assert.Equal(2, filled);
 			Assert.Equal("Pastel", framesets.CurrentFrameset.Name);
 			Assert.True(framesets.SelectBestFrameset(false));
-			Assert.Equal("Portrait", Path.GetFileName(Path.GetDirectoryName(framesets.CurrentFrameset[0].ò())));
-			string cream = Path.Combine(Path.GetDirectoryName(framesets.CurrentFrameset[0].ò()), "..", "..", "Classic", "Landscape", "Cream.png");
+			Assert.Equal("Portrait", Path.GetFileName(Path.GetDirectoryName(framesets.CurrentFrameset[0].GetFileName())));
+			string cream = Path.Combine(Path.GetDirectoryName(framesets.CurrentFrameset[0].GetFileName()), "..", "..", "Classic", "Landscape", "Cream.png");
 			Assert.True(framesets.SelectFramesetOf(Path.GetFullPath(cream), true));
 			Assert.Equal("Classic", framesets.CurrentFrameset.Name);
 			Assert.False(framesets.Select("Gone", true));
