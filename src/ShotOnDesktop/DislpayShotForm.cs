@@ -72,15 +72,9 @@ namespace ShotOnDesktop
 
 				mre = new AutoResetEvent(true);
 
-				Rectangle rect = new Rectangle(3, 3, 64, 64);
-				rc64 = rect;
-				Rectangle rc = new Rectangle(4, 4, 56, 40);
-				rc64diagram = rc;
-
-				Point p;
-
-				p = rc64.Location;
-				rc64diagram.Offset(p);
+				rc64 = new Rectangle(3, 3, 64, 64);
+				rc64diagram = new Rectangle(4, 4, 56, 40);
+				rc64diagram.Offset(rc64.Location);
 			}
 			catch
 			{
@@ -95,27 +89,15 @@ namespace ShotOnDesktop
 		{
 			if (graphics != null)
 			{
-				IDisposable d4 = graphics;
-				if (d4 != null) 
-				{
-					d4.Dispose();
-				}
+				graphics.Dispose();
 			}
 			if (bitmap != null)
 			{
-				IDisposable d3 = bitmap;
-				if (d3 != null) 
-				{
-					d3.Dispose();
-				}
+				bitmap.Dispose();
 			}
 			if (this.components != null)
 			{
-				IDisposable d1 = this.components;
-				if (d1 != null) 
-				{
-					d1.Dispose();
-				}
+				this.components.Dispose();
 			}
 			// Mono's NotifyIcon does not join the components container, and the slider hosts sit in
 			// drop-downs of their own, so they are disposed here too; left to their finalizers, they
@@ -304,8 +286,7 @@ namespace ShotOnDesktop
 		{
 			get
 			{
-				CreateParams cp = null;
-				cp = base.CreateParams;
+				CreateParams cp = base.CreateParams;
 				// The layered style makes Windows take the window's pixels from DrawToBitmap
 				// rather than from paint messages.
 				cp.ExStyle |= 0x00080000; // Set WS_EX_LAYERED on this control's handle.
@@ -324,11 +305,10 @@ namespace ShotOnDesktop
 				// Mouse is over the form and ctrl is held: we compose window message 
 				// WM_NCLBUTTONDOWN with argument HTCAPTION and send it to our window
 				// so the user can drag it
-				IntPtr hctCpt = (IntPtr) NativeConstants.HTCAPTION;
 				// Windows treats a left press on HTCAPTION as a press on the title bar, so it
 				// starts its own move loop even though the form has no border.
-				IntPtr MissedMessageResult = NativeMethods.SendMessage(this.Handle, (uint) WindowsMessage.WM_NCLBUTTONDOWN, 
-					hctCpt, 0);
+				NativeMethods.SendMessage(this.Handle, (uint) WindowsMessage.WM_NCLBUTTONDOWN, 
+					(IntPtr) NativeConstants.HTCAPTION, 0);
 			}
 			else
 			{
@@ -346,10 +326,9 @@ namespace ShotOnDesktop
 						// Keep the window from being moved
 						WINDOWPOS winpos = (WINDOWPOS) Marshal.PtrToStructure(m.LParam, typeof(WINDOWPOS));
 						winpos.flags |= (uint) SWP.NOMOVE ;
-						IntPtr ptr1 = m.LParam;					
 						// The changed flags are written back into the caller's WINDOWPOS buffer.
 						// The copy alone would have no effect.
-						Marshal.StructureToPtr(winpos, ptr1, true);
+						Marshal.StructureToPtr(winpos, m.LParam, true);
 						needToShow = false;
 					}
 				}
@@ -649,10 +628,8 @@ namespace ShotOnDesktop
 
 		private int MouseHookProc(int code, int wParam, IntPtr lParam)
 		{
-			TrackBar trackbar;
 			Panel panel = null;
-
-			trackbar = null;
+			TrackBar trackbar = null;
 			
 			MSLLHOOKSTRUCT hookStruct = (MSLLHOOKSTRUCT) Marshal.PtrToStructure(lParam, typeof(MSLLHOOKSTRUCT));
 			if (code >= 0 && shotImage != null)
@@ -677,9 +654,7 @@ namespace ShotOnDesktop
 			
 			// CallNextHookEx is always called, so other hooks still see the event whatever this
 			// code decided.
-			int result = Emulation.CallNextHookEx(mouseHookId, code, wParam, lParam);
-			
-			return result;
+			return Emulation.CallNextHookEx(mouseHookId, code, wParam, lParam);
 		}
 
 		private int KeyboardHookProc(int code, int wParam, IntPtr lParam)
@@ -715,9 +690,7 @@ namespace ShotOnDesktop
 				}
 			}
 			
-			int result = Emulation.CallNextHookEx(keyboardHookId, code, wParam, lParam);
-			
-			return result;
+			return Emulation.CallNextHookEx(keyboardHookId, code, wParam, lParam);
 		}
 
 		private void AlphaUpProc(Object obj)
@@ -785,16 +758,13 @@ namespace ShotOnDesktop
 
 		public void ChangeOpacity()
 		{
-			TransparencyDelegate transparencyDelegate = null;
-
 			// The timer callbacks run on thread-pool threads, so the layered update is marshalled
 			// to the UI thread. Exceptions from Invoke are discarded.
 			if (this.InvokeRequired)
 			{
-				transparencyDelegate = new TransparencyDelegate(this.ChangeOpacity);
 				try
 				{
-					this.Invoke(transparencyDelegate);
+					this.Invoke(new TransparencyDelegate(this.ChangeOpacity));
 				}
 				catch (Exception)
 				{}
@@ -831,8 +801,7 @@ namespace ShotOnDesktop
 			settings.SetOn(0, this.TopMost);
 			settings.SetOn(1, ShowInTaskbar == false);
 
-			Panel panel = null;
-			panel = (Panel) distanceCtlHost.Control;
+			Panel panel = (Panel) distanceCtlHost.Control;
 			TrackBar distanceTrackBar = (TrackBar)  panel.Controls[1];
 
 			long lvl = Interlocked.Read(ref alphaLevel);
@@ -863,9 +832,7 @@ namespace ShotOnDesktop
 			}
 			else
 			{
-				Rectangle rc = this.contextMenuStrip.Bounds;
-				Point location = rc.Location;
-				shotComposer = new ComposeShotMaster(this.shotImage, location);
+				shotComposer = new ComposeShotMaster(this.shotImage, this.contextMenuStrip.Bounds.Location);
 				
 				DialogResult result = shotComposer.ShowDialog();
 				if (result == DialogResult.OK)
@@ -888,8 +855,7 @@ namespace ShotOnDesktop
 
 				// The composer is disposed and cleared whatever the dialog result, so the next
 				// click builds a fresh one.
-				IDisposable disposable = shotComposer;
-				if (disposable != null) disposable.Dispose();
+				shotComposer.Dispose();
 				shotComposer = null;
 			}
 		}
@@ -963,11 +929,9 @@ namespace ShotOnDesktop
 			}
 			
 			Rectangle rc = this.DesktopBounds;
-			Size ds = this.Size;
-			Size cs = this.Size;
 			// The change is split across both sides. For example, going from 300 to 400 inflates
 			// by 50 on each side, so the centre stays where it was.
-			rc.Inflate((new_value - cs.Width) / 2, (new_value - ds.Height) / 2);
+			rc.Inflate((new_value - this.Width) / 2, (new_value - this.Height) / 2);
 			this.DesktopBounds = rc;
 			
 			// The bitmap is rebuilt after the bounds change so that it matches the new client
@@ -1000,17 +964,14 @@ namespace ShotOnDesktop
 			resizeLabel = (Label) panel.Controls[0];
 			resizeTrackBar= (TrackBar) panel.Controls[1];
 			
-			int w = screen.WorkingArea.Height;
-			resizeTrackBar.Maximum = w;
+			resizeTrackBar.Maximum = screen.WorkingArea.Height;
 			// The maximum is rounded down to an even value, just as the resize handler rounds
 			// widths.
 			resizeTrackBar.Maximum = resizeTrackBar.Maximum >> 1;
 			resizeTrackBar.Maximum = resizeTrackBar.Maximum << 1;
 			resizeTrackBar.Value = this.Width;
-			int t2 = resizeTrackBar.Value;
-			int t1 = resizeTrackBar.Value;
 			resizeLabel.Text = resourceManager.GetString("BoundsTextStart") + " " 
-				+ t1.ToString() + resourceManager.GetString("BoundsDividerText") + t2.ToString() + " " 
+				+ resizeTrackBar.Value.ToString() + resourceManager.GetString("BoundsDividerText") + resizeTrackBar.Value.ToString() + " " 
 				+ resourceManager.GetString("BoundsTextEnd");
 		}
 
@@ -1061,17 +1022,15 @@ namespace ShotOnDesktop
 		
 		private void DrawClosedShotPicture(PaintEventArgs e)
 		{
-			Bitmap img = null;
-			img = (Bitmap) resourceManager.GetObject("display64");
+			Bitmap img = (Bitmap) resourceManager.GetObject("display64");
 			e.Graphics.DrawImageUnscaled(img, this.rc64);
 			img.Dispose();
 		}
 
 		private void DrawOpenedShotPicture(PaintEventArgs e, int new_value)
 		{
-			Screen screen = null;
 			e.Graphics.SetClip(this.rc64diagram);
-			screen = Screen.FromControl(this);
+			Screen screen = Screen.FromControl(this);
 
 			// Calculate scale
 
@@ -1090,14 +1049,12 @@ namespace ShotOnDesktop
 
 			e.Graphics.DrawImage(bitmap, rcf);
 			
-			RectangleF xxx = rcf;
 			double w = new_value * dx;
 			double h = new_value * dy;
 			// The green frame shows the vanish area using the same per-side inflation as
 			// MouseHookProc, scaled down. A value of 0 outlines only the shot.
-			xxx.Inflate((float) w, (float) h);
-			Rectangle rrr = Rectangle.Round(xxx);
-			e.Graphics.DrawRectangle(Pens.LimeGreen, rrr);
+			rcf.Inflate((float) w, (float) h);
+			e.Graphics.DrawRectangle(Pens.LimeGreen, Rectangle.Round(rcf));
 		}
 
 		private void ResizePictureBoxPaint(object sender, PaintEventArgs e)
@@ -1152,13 +1109,10 @@ namespace ShotOnDesktop
 
 		private Boolean IsAppInAutoStart()
 		{
-			RegistryKey registryKey = null;
-			String loc = null;
-			
-			registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 			if (null == registryKey) return false;
 
-			loc = (String) registryKey.GetValue("ShotOnDesktop");
+			String loc = (String) registryKey.GetValue("ShotOnDesktop");
 			registryKey.Close();
 			// Autostart counts as on only when the Run value names this executable, compared
 			// without regard to case.
@@ -1169,9 +1123,7 @@ namespace ShotOnDesktop
 
 		private void SetAppAutoStart(Boolean bStart)
 		{
-			RegistryKey registryKey = null;
-			
-			registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 			if (null == registryKey) return ;
 			try
 			{
@@ -1220,9 +1172,8 @@ namespace ShotOnDesktop
 					resourceManager.GetString("FatalCaption"), 
 					System.Windows.Forms.MessageBoxButtons.YesNo, 
 					System.Windows.Forms.MessageBoxIcon.Stop);
-				DateTime t1 = DateTime.Now;
 				System.IO.File.AppendAllText(Application.StartupPath + "\\ShotOnDesktop-crash.log", "Time: " 
-					+ Convert.ToString(t1) + "\n"
+					+ Convert.ToString(DateTime.Now) + "\n"
 					+ "Assembly version: " + Assembly.GetExecutingAssembly().GetName().Version.ToString() + "\n\n"
 					+ "Exception source: "+ t.Exception.Source + "\n"
 					+ "Exception: " + t.Exception.ToString() + "\n"
