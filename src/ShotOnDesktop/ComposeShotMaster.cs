@@ -713,10 +713,9 @@ namespace ShotOnDesktop
 		/// </summary>
 		private void ComposeShotMasterShown(Object sender, EventArgs e)
 		{
-			ResourceManager resources = null;
 			String noImageFile = "None";
 
-			resources = new ResourceManager("ShotOnDesktop.ShotOnDesktop", Assembly.GetExecutingAssembly());
+			ResourceManager resources = new ResourceManager("ShotOnDesktop.ShotOnDesktop", Assembly.GetExecutingAssembly());
 
 			this.imageDialog.Filter =
 				StockFileFilter.Multiple(
@@ -730,9 +729,7 @@ namespace ShotOnDesktop
 			this.currentImagePathLabel.Text = noImageFile;
 
 			// This replaces the 128x128 size set in InitializeComponent.
-			Size imageSize = ShotSetups.ListViewItemUtilities.StockFrameImageSize;
-
-			this.frameImages.ImageSize = imageSize;
+			this.frameImages.ImageSize = ShotSetups.ListViewItemUtilities.StockFrameImageSize;
 
 			this._FramemasterFramesets = new Framesets();
 			this._FramemasterFramesets.SetFramesetsLoadedHandler(
@@ -787,17 +784,13 @@ namespace ShotOnDesktop
 		/// </summary>
 		public static String Multiple(String imageFilter, String allFilesFilter)
 		{
-			ImageCodecInfo encoder;
-			encoder = null;
-
 			if( ( StockFileFilter._DialogFilter ).Length > 0 ) {
 				return( StockFileFilter._DialogFilter );
 			}
 
 			// Each decoder adds one "description|pattern" pair, and its pattern plus ';' is
 			// appended to the combined list.
-			foreach(ImageCodecInfo encMy in StockFileFilter._Encoders) {
-				encoder = encMy;
+			foreach(ImageCodecInfo encoder in StockFileFilter._Encoders) {
 				StockFileFilter._AllImageFilters =
 					StockFileFilter._AllImageFilters + encoder.FilenameExtension + ";";
 				StockFileFilter._DialogFilter =

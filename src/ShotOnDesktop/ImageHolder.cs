@@ -211,9 +211,7 @@ namespace ShotOnDesktop
         public bool Draw(System.Drawing.Rectangle rect)
         {
             // FitMode.Default is the fit mode used when none is given.
-            System.Boolean retVal = Draw(FitMode.Default, rect);
-
-            return retVal;
+            return Draw(FitMode.Default, rect);
         }
 
         /// ------------------------------------------------------------------------
@@ -295,7 +293,7 @@ namespace ShotOnDesktop
             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
             //find a watermark if exists.
-            watermark = LinkWatermarkIfExists((Bitmap)resizedImage);
+            watermark = LinkWatermarkIfExists(resizedImage);
 
             if (watermark != null)
             {
@@ -304,7 +302,7 @@ namespace ShotOnDesktop
                 // The image is squeezed into the area the watermark settings return, not the full
                 // scaled size.
                 graphics.DrawImage(
-                                    (Image)fitToFrameImage,
+                                    fitToFrameImage,
                                     localstretch,
                                     0,
                                     0,
@@ -316,7 +314,7 @@ namespace ShotOnDesktop
             else
             {
                 graphics.DrawImage(
-                                    (Image)fitToFrameImage,
+                                    fitToFrameImage,
                                     new Rectangle(0, 0, adjRect.Width, adjRect.Height),
                                     0,
                                     0,
@@ -331,7 +329,7 @@ namespace ShotOnDesktop
             {
                 localRect = new Rectangle(0, 0, adjRect.Width, adjRect.Height);
                 graphics.DrawImage(
-                                    (Image)watermark,
+                                    watermark,
                                     localRect,
                                     0,
                                     0,
@@ -360,9 +358,7 @@ namespace ShotOnDesktop
         /// ------------------------------------------------------------------------
         public bool Redraw(System.Drawing.Rectangle rect)
         {
-            System.Boolean retVal = Redraw(FitMode.Default, rect);
-
-            return retVal;
+            return Redraw(FitMode.Default, rect);
         }
 
         /// ------------------------------------------------------------------------
@@ -557,10 +553,10 @@ namespace ShotOnDesktop
                 // The source image is preferred over the scaled one. A square image counts as
                 // landscape, and no image at all reports true.
                 if (fitToFrameImage != null)
-                    return (fitToFrameImage.Width >= fitToFrameImage.Height) ? true : false;
+                    return (fitToFrameImage.Width >= fitToFrameImage.Height);
                 else
                     if (resizedImage != null)
-                        return (resizedImage.Width >= resizedImage.Height) ? true : false;
+                        return (resizedImage.Width >= resizedImage.Height);
                     else
                         return true;//no image
             }
