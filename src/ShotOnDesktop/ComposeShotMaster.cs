@@ -81,7 +81,7 @@ namespace ShotOnDesktop
 				this.clearFrameBtn.Enabled =
 					( this._baseFrames.WatermarkProperties.GetStatus() > default(ImageStatus) )
 						&& ( this._baseFrames.WatermarkProperties.GetStatus() != ImageStatus.Failed );
-				this._step = 0;
+				this._step = ComposeShotMaster.SelectImageStep;
 				Point windowLocation = location;
 				// Shifting by the form's own size puts its bottom-right corner at the given point.
 				// For example, (900, 700) with a 594x457 window gives a top-left of (306, 243).

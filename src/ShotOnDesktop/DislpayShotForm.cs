@@ -377,10 +377,10 @@ namespace ShotOnDesktop
 			}
 		
 			timerCallbackAlphaUp = new TimerCallback(this.AlphaUpProc);
-			// Both timers start disabled with due time -1. Only CheckMouseCondition starts them.
-			timerAlphaUp = new System.Threading.Timer(timerCallbackAlphaUp, this, -1, -1);
+			// Both timers start disabled, with an infinite due time. Only CheckMouseCondition starts them.
+			timerAlphaUp = new System.Threading.Timer(timerCallbackAlphaUp, this, Timeout.Infinite, Timeout.Infinite);
 			timerCallbackAlphaDown = new TimerCallback(this.AlphaDownProc);
-			timerAlphaDown = new System.Threading.Timer(timerCallbackAlphaDown, this, -1, -1);
+			timerAlphaDown = new System.Threading.Timer(timerCallbackAlphaDown, this, Timeout.Infinite, Timeout.Infinite);
 		}
 
 		private void show(Object sender, EventArgs e)
@@ -574,7 +574,7 @@ namespace ShotOnDesktop
 				{
 					if (interlockedBits.IsBitOn(4))
 					{
-						timerAlphaUp.Change(-1, 0);
+						timerAlphaUp.Change(Timeout.Infinite, 0);
 						interlockedBits.SetOn(4, false);
 					}
 
@@ -588,7 +588,7 @@ namespace ShotOnDesktop
 				{
 					if (interlockedBits.IsBitOn(3))
 					{
-						timerAlphaDown.Change(-1, 0);
+						timerAlphaDown.Change(Timeout.Infinite, 0);
 						interlockedBits.SetOn(3, false);
 					}
 					// A slider change clears bit 4 so the fade-up timer is restarted and moves
@@ -609,7 +609,7 @@ namespace ShotOnDesktop
 			{
 				if (interlockedBits.IsBitOn(3))
 				{
-					timerAlphaDown.Change(-1, 0);
+					timerAlphaDown.Change(Timeout.Infinite, 0);
 					interlockedBits.SetOn(3, false);
 				}
 				if (interlockedBits.IsBitOn(5))
@@ -712,7 +712,7 @@ namespace ShotOnDesktop
 			{
 				// The timer stops only on the tick after the target is reached. That tick still
 				// calls ChangeOpacity with the unchanged level.
-				try { timerAlphaUp.Change(-1, 0); } catch (ObjectDisposedException) {}
+				try { timerAlphaUp.Change(Timeout.Infinite, 0); } catch (ObjectDisposedException) {}
 			}
 			else if (((byte)mlv - desiredAlphaLevel) < AlphaAccelerator.GetStep() || desiredAlphaLevel > (byte)mlv)
 			{
@@ -740,7 +740,7 @@ namespace ShotOnDesktop
 
 			if (desiredAlphaLevel == 0)
 			{
-				try { timerAlphaDown.Change(-1, 0); } catch (ObjectDisposedException) {}
+				try { timerAlphaDown.Change(Timeout.Infinite, 0); } catch (ObjectDisposedException) {}
 			}
 			else if (desiredAlphaLevel < AlphaAccelerator.GetStep())
 			{
@@ -790,8 +790,8 @@ namespace ShotOnDesktop
 			}
 
 			// Stop alpha timers
-			timerAlphaUp.Change(-1, 0);
-			timerAlphaDown.Change(-1, 0);
+			timerAlphaUp.Change(Timeout.Infinite, 0);
+			timerAlphaDown.Change(Timeout.Infinite, 0);
 			// The timers are stopped before they are disposed, so no further fade ticks are
 			// queued; a tick already queued still runs, and leaves the disposed timer alone.
 			if (timerAlphaUp != null) timerAlphaUp.Dispose();
