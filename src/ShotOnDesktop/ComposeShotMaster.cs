@@ -457,7 +457,7 @@ namespace ShotOnDesktop
 		/// </summary>
 		private void ImageDialogFileOk(Object sender, CancelEventArgs e)
 		{
-			bool hadImage = this._baseFrames.IsOrentationLandscape;
+			bool wasLandscape = this._baseFrames.IsOrentationLandscape;
 
 			if( !( this._baseFrames.Load(imageDialog.FileName) )
 			    || !( this._baseFrames.ImageLoaded() ) ) {
@@ -467,7 +467,7 @@ namespace ShotOnDesktop
 				this.currentImagePathLabel.Text = this._baseFrames.FileName;
 				// The frameset is re-chosen only when the image went from landscape to portrait or
 				// back. The current frame is then looked up again by its id in the new set.
-				if( hadImage != this._baseFrames.IsOrentationLandscape ) {
+				if( wasLandscape != this._baseFrames.IsOrentationLandscape ) {
 					if( this._FramemasterFramesets.SelectBestFrameset(this._baseFrames.IsOrentationLandscape) ) {
 						FrameDescription desc =
 							this._baseFrames.WatermarkProperties.GetDescription();
@@ -671,11 +671,11 @@ namespace ShotOnDesktop
 		/// Same marshalling rule as FramesetsLoadedHandler. After the count is set, the current
 		/// frame is scrolled into view again.
 		/// </summary>
-		private void FframesetsFilledHandler(Object sender, FramesetsFilledEventArgs filledEvent)
+		private void FramesetsFilledHandler(Object sender, FramesetsFilledEventArgs filledEvent)
 		{
 			if( this.InvokeRequired ) {
 				Object[] args = { sender, filledEvent };
-				this.Invoke(new FramesetsFilledEventHandler(this.FframesetsFilledHandler), args);
+				this.Invoke(new FramesetsFilledEventHandler(this.FramesetsFilledHandler), args);
 				return;
 			}
 			this.FillListViewFrameSet(filledEvent.TotalItems);
@@ -736,7 +736,7 @@ namespace ShotOnDesktop
 				new EventHandler(this.FramesetsLoadedHandler));
 			this._FramemasterFramesets.LoadSystemFramesets();
 			this._FramemasterFramesets.SetupLocalFramesets(
-				new FramesetsFilledEventHandler(this.FframesetsFilledHandler));
+				new FramesetsFilledEventHandler(this.FramesetsFilledHandler));
 
 			// The handler is attached after the text is filled in, so loading the stored caption
 			// does not write it back or repaint.

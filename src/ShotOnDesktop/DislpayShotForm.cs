@@ -28,7 +28,7 @@ namespace ShotOnDesktop
 		private TimerCallback timerCallbackAlphaDown;
 		private byte desiredAlphaLevel = 255;
 		private InterlockedInt32 interlockedBits;
-		private AutoResetEvent mre;
+		private AutoResetEvent fadeGate;
 		private ResourceManager resourceManager;
 		private ShotOnDesktop.ImageHolder shotImage;
 		private Bitmap bitmap;
@@ -70,7 +70,7 @@ namespace ShotOnDesktop
 				desiredAlphaLevel = 255;
 				alphaLevel = 255;
 
-				mre = new AutoResetEvent(true);
+				fadeGate = new AutoResetEvent(true);
 
 				rc64 = new Rectangle(3, 3, 64, 64);
 				rc64diagram = new Rectangle(4, 4, 56, 40);
@@ -274,7 +274,7 @@ namespace ShotOnDesktop
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "ShotOnDesktop";
 			this.Load += new EventHandler(this.OnLoad);
-			this.Shown += new EventHandler(this.show);
+			this.Shown += new EventHandler(this.OnFormShown);
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnFormClosing);
 			contextMenuStrip.ResumeLayout(false);
 			this.ResumeLayout(false);
@@ -383,7 +383,7 @@ namespace ShotOnDesktop
 			timerAlphaDown = new System.Threading.Timer(timerCallbackAlphaDown, this, Timeout.Infinite, Timeout.Infinite);
 		}
 
-		private void show(Object sender, EventArgs e)
+		private void OnFormShown(Object sender, EventArgs e)
 		{
 			// Load initial shape
 			resourceManager = new ResourceManager("ShotOnDesktop.ShotOnDesktop", Assembly.GetExecutingAssembly());
@@ -695,28 +695,28 @@ namespace ShotOnDesktop
 
 		private void AlphaUpProc(Object obj)
 		{
-			long mlv;
+			long ceiling;
 
 			if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "ProcessAlphaUp Thread";
 
-			// mre resets itself as a tick passes it, so only one of the two fade callbacks changes
+			// fadeGate resets itself as a tick passes it, so only one of the two fade callbacks changes
 			// desiredAlphaLevel at a time. A tick that cannot get it within twice the delay is skipped.
-			if (mre.WaitOne(AlphaAccelerator.GetDelay() * 2) == false)
+			if (fadeGate.WaitOne(AlphaAccelerator.GetDelay() * 2) == false)
 			{
 				return ;
 			}
-			mre.Reset();
+			fadeGate.Reset();
 
-			mlv = Interlocked.Read(ref alphaLevel);
-			if (desiredAlphaLevel == (byte)mlv)
+			ceiling = Interlocked.Read(ref alphaLevel);
+			if (desiredAlphaLevel == (byte)ceiling)
 			{
 				// The timer stops only on the tick after the target is reached. That tick still
 				// calls ChangeOpacity with the unchanged level.
 				try { timerAlphaUp.Change(Timeout.Infinite, 0); } catch (ObjectDisposedException) {}
 			}
-			else if (((byte)mlv - desiredAlphaLevel) < AlphaAccelerator.GetStep() || desiredAlphaLevel > (byte)mlv)
+			else if (((byte)ceiling - desiredAlphaLevel) < AlphaAccelerator.GetStep() || desiredAlphaLevel > (byte)ceiling)
 			{
-				desiredAlphaLevel = (byte) mlv;
+				desiredAlphaLevel = (byte) ceiling;
 			}
 			else
 			{
@@ -724,7 +724,7 @@ namespace ShotOnDesktop
 			}
 			ChangeOpacity();
 
-			mre.Set();
+			fadeGate.Set();
 			Thread.Sleep(0);
 		}
 
@@ -732,11 +732,11 @@ namespace ShotOnDesktop
 		{
 			if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "ProcessAlphaDown Thread";
 
-			if (mre.WaitOne(AlphaAccelerator.GetDelay() * 2) == false)
+			if (fadeGate.WaitOne(AlphaAccelerator.GetDelay() * 2) == false)
 			{
 				return ;
 			}
-			mre.Reset();
+			fadeGate.Reset();
 
 			if (desiredAlphaLevel == 0)
 			{
@@ -752,7 +752,7 @@ namespace ShotOnDesktop
 			}
 			ChangeOpacity();
 
-			mre.Set();
+			fadeGate.Set();
 			Thread.Sleep(0);
 		}
 
@@ -873,9 +873,9 @@ namespace ShotOnDesktop
 			// Exchange and Read are used because the timer threads read alphaLevel without the UI
 			// thread's involvement.
 			Interlocked.Exchange(ref alphaLevel, new_value);
-			Int64 mlv = Interlocked.Read(ref alphaLevel);
+			Int64 ceiling = Interlocked.Read(ref alphaLevel);
 			
-			AlphaAccelerator.SetLevel((byte) mlv);
+			AlphaAccelerator.SetLevel((byte) ceiling);
 			
 			// notify that we're changing transparency outside of timer events
 			// to avoid write vs. write conflict
