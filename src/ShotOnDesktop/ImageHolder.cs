@@ -611,7 +611,7 @@ namespace ShotOnDesktop
             }
             set
             {
-                // Same rule as WatermarkFilename: the scaled image is rebuilt with the new bitmap.
+                // Same rule as WatermarkFilename: the scaled image is rebuilt with the new caption.
                 ClearResizedImage();
                 mCaption.SetText(value);
             }
