@@ -705,7 +705,6 @@ namespace ShotOnDesktop
 			{
 				return ;
 			}
-			fadeGate.Reset();
 
 			ceiling = Interlocked.Read(ref alphaLevel);
 			if (desiredAlphaLevel == (byte)ceiling)
@@ -736,7 +735,6 @@ namespace ShotOnDesktop
 			{
 				return ;
 			}
-			fadeGate.Reset();
 
 			if (desiredAlphaLevel == 0)
 			{
